@@ -1,0 +1,534 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Linq;
+using System.Management;
+using System.Media;
+using System.Net.NetworkInformation;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Documents;
+using System.Windows.Input;
+using System.Windows.Media;
+using System.Windows.Media.Imaging;
+using System.Windows.Shapes;
+
+
+using Microsoft.Win32;
+
+using System.Windows.Resources;
+using System.Timers;
+using System.Windows.Media.Animation;
+using System.Windows.Threading;
+using C1.WPF.C1Chart;
+using System.Text.RegularExpressions;
+namespace GameFirst_IV_4
+{
+    /// <summary>
+    /// MainWindow.xaml 的互動邏輯
+    /// </summary>
+    public partial class MainWindow : Window
+    {
+        /*wifi list*/
+        private void getwifiData()
+        {
+            wifi_chart.Data.Children.Clear();
+            List<string[]> wifidatas = new List<string[]> { };
+            string[] wifioutput = null;
+            Process process = new Process();
+            process.StartInfo.FileName = dir + "\\database\\test.bat";
+            process.StartInfo.UseShellExecute = false;
+            process.StartInfo.RedirectStandardInput = true;
+            process.StartInfo.RedirectStandardOutput = true;
+            process.StartInfo.RedirectStandardError = true;
+            process.StartInfo.CreateNoWindow = true;
+            try
+            {
+                process.Start();
+                wifioutput = process.StandardOutput.ReadToEnd().Split('\n');
+                process.WaitForExit();
+                process.Close();
+            }
+            catch (Exception e1) { }
+
+            if (wifioutput == null)
+            {
+                wifioutput = new string[0];
+            }
+
+            string wifidata_2_4 = null;
+            string wifidata_5 = null;
+
+            string wifidata_ad = null;
+
+
+            int channel = 0;
+
+            bool isssid = false;
+            bool ischannel = false;
+
+            bool isadData = false;
+
+            string wifidata_temp = null;
+            string ssid_name = null;
+            string ssid;
+
+            for (int i = 0; i < wifioutput.Length; i++)
+            {
+                string[] plist = wifioutput[i].Split(':');
+                if (plist.Length > 1)
+                {
+                    string withspace = Regex.Replace(plist[0], " ", string.Empty);
+                    string nonumber = Regex.Replace(withspace, "[0-9]", string.Empty);
+                    string nonumber2 = Regex.Replace(withspace, "[0-9]", string.Empty);
+                    string nonumber3 = Regex.Replace(withspace, "[0-9]", string.Empty);
+
+                    if (nonumber == "SSID" || nonumber == "SSIDÂ\u00A0" || nonumber == "SSID?")
+                    {
+                        ssid = Regex.Replace(plist[1], " ", string.Empty);
+                        ssid = Regex.Replace(ssid, @"\r", string.Empty);
+                        ssid_name = ssid;
+                    }
+
+                    if (withspace == "訊號" || withspace == "Signal" || withspace == "信号" || withspace == "Se¤al" || withspace == "Signalÿ" || withspace == "シグナル" || withspace == "Señal" || withspace == "Se簽al" ||withspace== "SignalÂ\u00A0" || withspace == "Signal?")
+                    {
+                        string signal = Regex.Replace(plist[1], " ", string.Empty);
+                        signal = Regex.Replace(signal, @"\r", string.Empty);
+                        signal = Regex.Replace(signal, "%", string.Empty);
+                        wifidata_temp += ssid_name + ":" + signal + ":";
+                        isssid = true;
+                    }
+
+                    if (withspace == "無線電波類型" || withspace == "Radiotype" || withspace == "タイプ" || withspace == "Typederadio" || withspace == "无线电类型" || withspace == "シグナル" || withspace == "Tipoderadio" || withspace == "Funktyp")
+                    {
+                        string radioType = Regex.Replace(plist[1], " ", string.Empty);
+                        radioType = Regex.Replace(radioType, @"\r", string.Empty);
+                        if (radioType == "802.11ad")
+                        {
+                            isadData = true;
+                        }
+                    }
+
+                    if (nonumber2 == "通道" || nonumber2 == "Channel" || nonumber2 == "Kanal" || nonumber2 == "频道" || nonumber2 == "Canal" || nonumber2 == "Canalÿ" || nonumber2 == "チャネル" || nonumber2 == "CanalÂ\u00A0" || nonumber2 == "Canal?")
+                    {
+                        string channelName = Regex.Replace(plist[1], " ", string.Empty);
+                        channelName = Regex.Replace(channelName, @"\r", string.Empty);
+                        channel = Convert.ToInt32(channelName);
+                        wifidata_temp += channel + ";";
+                        ischannel = true;
+                    }
+
+                    if (isssid && ischannel)
+                    {
+                        if (isadData)
+                        {
+                            wifidata_ad += wifidata_temp;
+                            wifidata_temp = null;
+                        }
+                        else
+                        {
+                            if (channel <= 14)
+                            {
+                                wifidata_2_4 += wifidata_temp;
+                                wifidata_temp = null;
+                            }
+                            else if (channel > 34 && channel < 166)
+                            {
+                                wifidata_5 += wifidata_temp;
+                                wifidata_temp = null;
+                            }
+                        }
+                        isssid = false;
+                        ischannel = false;
+                        isadData = false;
+                    }
+                }
+            }
+
+
+            wifi_chart.ChartType = ChartType.Line;
+            var bc = new BrushConverter();
+
+            Brush[] sampleBrushes = { (Brush)bc.ConvertFrom("#FEE43B"), (Brush)bc.ConvertFrom("#00FF00"), (Brush)bc.ConvertFrom("#FF0000"), (Brush)bc.ConvertFrom("#0000FF"), (Brush)bc.ConvertFrom("#EC008C"),
+                                     (Brush)bc.ConvertFrom("#00FFFF"), (Brush)bc.ConvertFrom("#39B54A"), (Brush)bc.ConvertFrom("#5F0055"), (Brush)bc.ConvertFrom("#7800FF"), (Brush)bc.ConvertFrom("#008AFF"),
+                                     (Brush)bc.ConvertFrom("#FFBA00"), (Brush)bc.ConvertFrom("#FF6C00"), (Brush)bc.ConvertFrom("#BAFF00"), (Brush)bc.ConvertFrom("#EEFFB2"), (Brush)bc.ConvertFrom("#EAB2FF")
+            };
+            this.wifi_chart.CustomPalette = sampleBrushes;
+
+
+
+            string[] plist2 = null;
+
+            if (wifimode == "2.4")
+            {
+                if (wifidata_2_4 != null)
+                {
+                    plist2 = wifidata_2_4.Split(';');
+                    wifi_chart.Visibility = Visibility.Visible;
+                    wifi_message.Content = "";
+                }
+                else
+                {
+                    wifi_chart.Visibility = Visibility.Hidden;
+                    wifi_message.Content = this.FindResource("no_wifi").ToString();
+                }
+            }
+            else if (wifimode == "5")
+            {
+                if (wifidata_5 != null)
+                {
+                    plist2 = wifidata_5.Split(';');
+                    wifi_chart.Visibility = Visibility.Visible;
+                    wifi_message.Content = "";
+                }
+                else
+                {
+                    wifi_chart.Visibility = Visibility.Hidden;
+                    wifi_message.Content = this.FindResource("no_wifi").ToString();
+                }
+            }
+            else
+            {
+                if (wifidata_ad != null)
+                {
+                    plist2 = wifidata_ad.Split(';');
+                    wifi_chart.Visibility = Visibility.Visible;
+                    wifi_message.Content = "";
+                }
+                else
+                {
+                    wifi_chart.Visibility = Visibility.Hidden;
+                    wifi_message.Content = this.FindResource("no_wifi").ToString();
+                }
+            }
+
+            ChartData chartData = new ChartData();
+            if (plist2 != null)
+            {
+                if (wifimode == "2.4")
+                {
+                    for (int i = 0; i < plist2.Length; i++)
+                    {
+                        if (plist2[i] != "")
+                        {
+                            string[] wifilist = plist2[i].Split(':');
+                            DataSeries dataSeries1 = new DataSeries
+                            {
+                                Label = wifilist[0]
+                            };
+                            dataSeries1.ToolTip = wifilist[0];
+                            List<double> value1 = new List<double>();
+                            for (int j = 0; j <= 14; j++)
+                            {
+                                if (j == Convert.ToInt32(wifilist[2]))
+                                {
+                                    value1.Add(Convert.ToDouble(wifilist[1]));
+                                }
+                                else
+                                {
+                                    value1.Add(0);
+                                }
+                            }
+                            dataSeries1.ValuesSource = value1;
+                            dataSeries1.Opacity = 0.5;
+                            chartData.Children.Add(dataSeries1);
+                        }
+                    }
+                    wifi_chart.Data = chartData;
+                }
+                else if (wifimode == "5")
+                {
+                    for (int i = 0; i < plist2.Length; i++)
+                    {
+                        if (plist2[i] != "")
+                        {
+                            string[] wifilist = plist2[i].Split(':');
+                            XYDataSeries xyDataSeries1 = new XYDataSeries();
+                            xyDataSeries1.ToolTip = wifilist[0];
+                            List<List<double>> xValues = new List<List<double>>();
+                            List<List<double>> yValues = new List<List<double>>();
+                            List<double> tempXvalue = new List<double>();
+                            List<double> tempYvalue = new List<double>();
+                            tempXvalue.Add(Convert.ToDouble(wifilist[2]) - 2);
+                            tempXvalue.Add(Convert.ToDouble(wifilist[2]) - 1);
+                            tempXvalue.Add(Convert.ToDouble(wifilist[2]));
+                            tempXvalue.Add(Convert.ToDouble(wifilist[2]) + 1);
+                            tempXvalue.Add(Convert.ToDouble(wifilist[2]) + 2);
+                            tempYvalue.Add(0);
+                            tempYvalue.Add(0);
+                            tempYvalue.Add(Convert.ToDouble(wifilist[1]));
+                            tempYvalue.Add(0);
+                            tempYvalue.Add(0);
+                            xyDataSeries1.XValuesSource = tempXvalue;
+                            xyDataSeries1.ValuesSource = tempYvalue;
+                            xyDataSeries1.Opacity = 0.5;
+                            wifi_chart.Data.Children.Add(xyDataSeries1);
+                        }
+                    }
+                }
+                else
+                {
+                    for (int i = 0; i < plist2.Length; i++)
+                    {
+                        if (plist2[i] != "")
+                        {
+                            string[] wifilist = plist2[i].Split(':');
+                            DataSeries dataSeries1 = new DataSeries
+                            {
+                                Label = wifilist[0]
+                            };
+                            dataSeries1.ToolTip = wifilist[0];
+                            List<double> value1 = new List<double>();
+                            for (int j = 0; j <= 14; j++)
+                            {
+                                if (j == Convert.ToInt32(wifilist[2]))
+                                {
+                                    value1.Add(Convert.ToDouble(wifilist[1]));
+                                }
+                                else
+                                {
+                                    value1.Add(0);
+                                }
+                            }
+                            dataSeries1.ValuesSource = value1;
+                            dataSeries1.Opacity = 0.5;
+                            chartData.Children.Add(dataSeries1);
+                        }
+                    }
+                    wifi_chart.Data = chartData;
+                }
+            }
+        }
+
+        /*information*/
+        private void bendwidth_tab_MouseDown(object sender, MouseButtonEventArgs e)
+        {
+            bandwidth_tab.Source = new BitmapImage(new Uri(dir + "/images/tabs/level1/tab_d.png", UriKind.RelativeOrAbsolute));
+            bandwidth_label.Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#FFFFFFFF"));
+        }
+        private void bendwidth_tab_MouseEnter(object sender, MouseEventArgs e)
+        {
+            if (tabselect != "bendwidth")
+            {
+                bandwidth_tab.Source = new BitmapImage(new Uri(dir + "/images/tabs/level1/tab_o.png", UriKind.RelativeOrAbsolute));
+                bandwidth_label.Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#c8c8c8"));
+            }
+        }
+        private void bendwidth_tab_MouseLeave(object sender, MouseEventArgs e)
+        {
+            if (tabselect != "bendwidth")
+            {
+                bandwidth_tab.Source = new BitmapImage(new Uri(dir + "/images/tabs/level1/tab_n.png", UriKind.RelativeOrAbsolute));
+                bandwidth_label.Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#a9a9a9"));
+            }
+        }
+        private void bendwidth_tab_MouseUp(object sender, MouseButtonEventArgs e)
+        {
+            tabselect = "bendwidth";
+            resettab(tabselect);
+            main_tabcontrol.SelectedItem = bandwidth_controltab;
+        }
+        private void information_tab_MouseDown(object sender, MouseButtonEventArgs e)
+        {
+            information_tab.Source = new BitmapImage(new Uri(dir + "/images/tabs/level1/tab_d.png", UriKind.RelativeOrAbsolute));
+            information_label.Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#FFFFFFFF"));
+        }
+        private void information_tab_MouseEnter(object sender, MouseEventArgs e)
+        {
+            if (tabselect != "information")
+            {
+                information_tab.Source = new BitmapImage(new Uri(dir + "/images/tabs/level1/tab_o.png", UriKind.RelativeOrAbsolute));
+                information_label.Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#c8c8c8"));
+            }
+        }
+        private void information_tab_MouseLeave(object sender, MouseEventArgs e)
+        {
+            if (tabselect != "information")
+            {
+                information_tab.Source = new BitmapImage(new Uri(dir + "/images/tabs/level1/tab_n.png", UriKind.RelativeOrAbsolute));
+                information_label.Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#a9a9a9"));
+            }
+        }
+        private void information_tab_MouseUp(object sender, MouseButtonEventArgs e)
+        {
+            tabselect = "information";
+            information_tab2 = "network";
+            resettab(tabselect);
+            main_tabcontrol.SelectedItem = information_controltab;
+            click_info_network_function();
+        }
+        //information
+
+        private void click_info_network_function()
+        {
+            switch (information_tab2)
+            {
+                case "network":
+                    network_info.Source = new BitmapImage(new Uri(dir + "/images/tabs/level2/tab2_d.png", UriKind.RelativeOrAbsolute));
+                    network_info_label.Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#ff3326"));
+                    gateway_info.Source = new BitmapImage(new Uri(dir + "/images/tabs/level2/tab2_n.png", UriKind.RelativeOrAbsolute));
+                    gateway_info_label.Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#96120b"));
+                    information_tabcontrol.SelectedItem = info_tab;
+                    getNetworkDate();
+                    break;
+                case "gateway":
+                    network_info.Source = new BitmapImage(new Uri(dir + "/images/tabs/level2/tab2_n.png", UriKind.RelativeOrAbsolute));
+                    network_info_label.Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#96120b"));
+                    gateway_info.Source = new BitmapImage(new Uri(dir + "/images/tabs/level2/tab2_d.png", UriKind.RelativeOrAbsolute));
+                    gateway_info_label.Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#ff3326"));
+                    information_tabcontrol.SelectedItem = gateway_tab;
+                    getGatewayData();
+                    break;
+            }
+        }
+
+        private void getNetworkDate()
+        {
+            information_panel.Children.Clear();
+            List<string[]> arraynetwork = new List<string[]> { };
+
+            foreach (NetworkInterface networkInterface in NetworkInterface.GetAllNetworkInterfaces())
+            {
+                string[] datainfo = new string[10];
+                if (networkInterface.NetworkInterfaceType == NetworkInterfaceType.Ethernet ||
+                    networkInterface.NetworkInterfaceType == NetworkInterfaceType.Wireless80211 ||
+                    networkInterface.NetworkInterfaceType == NetworkInterfaceType.GigabitEthernet ||
+                    networkInterface.NetworkInterfaceType == NetworkInterfaceType.Ppp
+                    )
+                {
+                    IPInterfaceProperties properties = networkInterface.GetIPProperties();
+                    GatewayIPAddressInformationCollection GatewayAddress = properties.GatewayAddresses;
+
+                    string physicaladdres = string.Join(":", (from z in networkInterface.GetPhysicalAddress().GetAddressBytes() select z.ToString("X2")).ToArray());
+                    string networkspeed = null;
+
+                    if (networkInterface.OperationalStatus.ToString() == "Up")
+                    {
+                        if (networkInterface.Speed > 0)
+                        {
+                            networkspeed = Math.Round(Convert.ToDouble(networkInterface.Speed) / 1000 / 1000, 0) + "Mbps";
+                        }
+                        else
+                        {
+                            networkspeed = "Unplugged";
+                        }
+                    }
+                    else
+                    {
+                        networkspeed = "Unplugged";
+                    }
+                    string ipv4 = null;
+                    string ipv6 = null;
+                    try
+                    {
+                        foreach (UnicastIPAddressInformation ip in networkInterface.GetIPProperties().UnicastAddresses)
+                        {
+                            if (ip.Address.AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork)
+                            {
+                                ipv4 = ip.Address.ToString();
+                            }
+
+                            if (ip.Address.AddressFamily == System.Net.Sockets.AddressFamily.InterNetworkV6)
+                            {
+                                ipv6 = ip.Address.ToString();
+                            }
+                        }
+                    }
+                    catch (Exception ex)
+                    {
+                        MessageBox.Show("[16612]: " + ex.Message);
+                    }
+
+                    string submentMask = null;
+
+                    if (properties.UnicastAddresses.Count > 1)
+                    {
+                        submentMask = properties.UnicastAddresses[1].IPv4Mask.ToString();
+                    }
+                    else
+                    {
+                        submentMask = properties.UnicastAddresses[0].IPv4Mask.ToString();
+                    }
+
+                    string gateway = System.String.Empty;
+                    foreach (GatewayIPAddressInformation Gateway in GatewayAddress)
+                    {
+                        gateway = Gateway.Address.ToString();
+                    }
+
+                    string ico_information = null;
+                    if (networkInterface.NetworkInterfaceType == NetworkInterfaceType.Wireless80211)
+                    {
+                        ico_information = "images/information/network/ico_wifi.png";
+                        if (networkspeed == "Unplugged")
+                        {
+                            networkspeed = "Not connected";
+                        }
+                    }
+                    else if (networkInterface.Name == "Bluetooth 網路連線")
+                    {
+                        ico_information = "images/information/network/ico_bluetooth.png";
+                    }
+                    else
+                    {
+                        ico_information = "images/information/network/ico_lan.png";
+                    }
+
+                    datainfo[0] = ico_information;
+                    datainfo[1] = networkInterface.Name;
+                    datainfo[2] = "corpnet.example";
+                    datainfo[3] = networkInterface.Description.ToString();
+                    datainfo[4] = networkspeed;
+                    datainfo[5] = physicaladdres;
+                    datainfo[6] = ipv4;
+                    datainfo[7] = submentMask;
+                    datainfo[8] = gateway;
+                    datainfo[9] = ipv6;
+
+                    arraynetwork.Add(datainfo);
+                }
+            }
+
+            bool isodd = false;
+            if (arraynetwork.Count % 2 == 1)
+            {
+                isodd = true;
+            }
+
+            bool one = false;
+            bool two = false;
+
+            string[] NetworkTemp = null;
+            string[] NetworkTemp2 = null;
+
+            for (int i = 0; i < arraynetwork.Count; i++)
+            {
+                if ((i + 1) % 2 == 1)
+                {
+                    NetworkTemp = arraynetwork[i];
+                    one = true;
+                }
+                if ((i + 1) % 2 == 0)
+                {
+                    NetworkTemp2 = arraynetwork[i];
+                    two = true;
+                }
+
+                if (one == true && two == true)
+                {
+                    shownetwork_function(NetworkTemp, NetworkTemp2, true);
+                    one = false;
+                    two = false;
+                    NetworkTemp2 = null;
+                    NetworkTemp = null;
+                }
+            }
+
+            if (isodd == true)
+            {
+                shownetwork_function(arraynetwork[arraynetwork.Count - 1], null, false);
+            }
+
+        }
+    }
+}
