@@ -8,7 +8,6 @@ using System.Windows;
 using System.Windows.Controls;
 using C1.WPF.C1Chart;
 using System.Windows.Media;
-using CD;
 using System.Threading;
 
 namespace GameFirst_IV_4 {

@@ -65,6 +65,20 @@ namespace GameFirst_IV_4
         private readonly System.Threading.Mutex tmprawdata_Flag = new System.Threading.Mutex();
         List<String[]> AllbasebordType = new List<String[]>();
 
+        //shared with the packet engine (EventHandler)
+        public static bool onoff;
+        public static List<String> NFtmprawdata = new List<String>();
+        public static readonly System.Threading.Mutex tmprawdataSession = new System.Threading.Mutex();
+        public static List<String> NFsession = new List<String>();
+        public static readonly System.Threading.Mutex sessionReadSession = new System.Threading.Mutex();
+        public static List<String> NFprocess = new List<String>();
+        public static readonly System.Threading.Mutex processReadSession = new System.Threading.Mutex();
+        public static List<String[]> NFblocklist = new List<String[]>();
+        public static readonly System.Threading.Mutex blocklistReadSession = new System.Threading.Mutex();
+        EventHandler m_eh = new EventHandler();
+        Thread CheckProcess;
+        delegate void uicontrol();
+
         //save required data from nf_get_session
         List<String[]> processData = new List<String[]>(); //id session
         List<String[]> SessionData = new List<String[]>();
@@ -189,6 +203,7 @@ namespace GameFirst_IV_4
 
                 onoffinit = Regex.Replace(onoffsr.ReadToEnd(), @"\r\n", string.Empty);
                 onoffsr.Close();
+                onoff = onoffinit == "on";
             }
             catch (Exception ex)
             {
@@ -273,7 +288,7 @@ namespace GameFirst_IV_4
                     }
 
                     //read whitelist data
-                    whitelistData = readdata.getWhitelist(); 
+                    getWhiteList();
 
                     VerID = Assembly.GetExecutingAssembly().GetName().Version.ToString();
                     ver.Content = "Ver " + VerID;
@@ -389,6 +404,7 @@ namespace GameFirst_IV_4
                         rk_.SetValue("DisabledComponents", 0);
 
                         //nfapicontrol start
+                        CheckProcess = new Thread(new ThreadStart(m_eh.threadStart));
                         CheckProcess.Start();
                     }
                     else
@@ -490,6 +506,21 @@ namespace GameFirst_IV_4
             }
         }
 
+        //write the mode and on/off status (mode;value)
+        private void writestatus(String mode, String value)
+        {
+            try
+            {
+                StreamWriter status = new StreamWriter(user_app_data_dir + @"\database\status.log", false);
+                status.WriteLine(mode + ";" + value);
+                status.Close();
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show("[writestatus]" + this.GetType().ToString() + Environment.NewLine + ex.Message);
+            }
+        }
+
         // 應用程式啟動時
         private void Window_Loaded_1(object sender, RoutedEventArgs e)
         {
@@ -525,7 +556,7 @@ namespace GameFirst_IV_4
         {
             System.Windows.Forms.WebBrowser WebUpdata = new System.Windows.Forms.WebBrowser();
             //read nffilter log file
-            WebUpdata.Navigate("http://203.0.113.10/update/getupdatevalue.php");
+            WebUpdata.Navigate(System.Configuration.ConfigurationManager.AppSettings["DatabaseServer"] + "/update/getupdatevalue.php");
             WebUpdata.Navigated += new System.Windows.Forms.WebBrowserNavigatedEventHandler(CheckUpdate_Navigated);
         }
 
@@ -623,16 +654,16 @@ namespace GameFirst_IV_4
                     System.Windows.Forms.WebBrowser WebDbmedia = new System.Windows.Forms.WebBrowser();
                     System.Windows.Forms.WebBrowser WebDbfile = new System.Windows.Forms.WebBrowser();
 
-                    WebDbauto.Navigate("http://203.0.113.10/update/getautodata.php");
+                    WebDbauto.Navigate(System.Configuration.ConfigurationManager.AppSettings["DatabaseServer"] + "/update/getautodata.php");
                     WebDbauto.Navigated += new System.Windows.Forms.WebBrowserNavigatedEventHandler(DbautoUpdate_Navigated);
 
-                    WebDbgame.Navigate("http://203.0.113.10/update/getgamedata.php");
+                    WebDbgame.Navigate(System.Configuration.ConfigurationManager.AppSettings["DatabaseServer"] + "/update/getgamedata.php");
                     WebDbgame.Navigated += new System.Windows.Forms.WebBrowserNavigatedEventHandler(DbgameUpdate_Navigated);
 
-                    WebDbmedia.Navigate("http://203.0.113.10/update/getmediadata.php");
+                    WebDbmedia.Navigate(System.Configuration.ConfigurationManager.AppSettings["DatabaseServer"] + "/update/getmediadata.php");
                     WebDbmedia.Navigated += new System.Windows.Forms.WebBrowserNavigatedEventHandler(DbmediaUpdate_Navigated);
 
-                    WebDbfile.Navigate("http://203.0.113.10/update/getfiledata.php");
+                    WebDbfile.Navigate(System.Configuration.ConfigurationManager.AppSettings["DatabaseServer"] + "/update/getfiledata.php");
                     WebDbfile.Navigated += new System.Windows.Forms.WebBrowserNavigatedEventHandler(DbfileUpdate_Navigated);
                 }
                 else//not have update
@@ -699,6 +730,71 @@ namespace GameFirst_IV_4
             }
             defualtValue.deleteallData("gamemode", defualtValue.dbconn());
             defualtValue.insertData(tmp, "gamemode", defualtValue.dbconn());
+        }
+
+        //read the mode tables and the user profile ("name;priority")
+        void loadprofiledata()
+        {
+            automode_List = defualtValue.selectallData("automode", defualtValue.dbconn());
+            gamemode_List = defualtValue.selectallData("gamemode", defualtValue.dbconn());
+            mediamode_List = defualtValue.selectallData("mediamode", defualtValue.dbconn());
+            filemode_List = defualtValue.selectallData("filemode", defualtValue.dbconn());
+
+            usermode_List.Clear();
+            try
+            {
+                StreamReader usersr = new StreamReader(user_app_data_dir + @"\database\Userqos_list.log");
+                String[] read = usersr.ReadToEnd().Split('\n');
+                usersr.Close();
+                for (int i = 0; i < read.Length; i++)
+                {
+                    if (Regex.Replace(read[i], @"\r", string.Empty) != "")
+                    {
+                        usermode_List.Add(Regex.Replace(read[i], @"\r", string.Empty));
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show("[loadprofiledata]" + this.GetType().ToString() + Environment.NewLine + ex.Message);
+            }
+        }
+
+        //apply the current mode: auto -> automode list, manual -> the selected profile (read by the packet engine)
+        void loadprofile()
+        {
+            List<String> profile = automode_List;
+            if (modeselect == "manual")
+            {
+                switch (profileselect)
+                {
+                    case "game":
+                        profile = gamemode_List;
+                        break;
+                    case "media":
+                        profile = mediamode_List;
+                        break;
+                    case "file":
+                        profile = filemode_List;
+                        break;
+                    case "user":
+                        profile = usermode_List;
+                        break;
+                }
+            }
+            try
+            {
+                StreamWriter wqosList = new StreamWriter(user_app_data_dir + @"\database\qos_list.log", false);
+                for (int i = 0; i < profile.Count; i++)
+                {
+                    wqosList.WriteLine(profile[i]);
+                }
+                wqosList.Close();
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show("[loadprofile]" + this.GetType().ToString() + Environment.NewLine + ex.Message);
+            }
         }
     }
 }

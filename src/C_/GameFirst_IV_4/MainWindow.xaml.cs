@@ -575,6 +575,71 @@ namespace GameFirst_IV_4
             }
         }
 
+        private void cleanteamingdata(bool all)
+        {
+            //drop the teaming lines whose interface is gone (all: every line)
+            List<string> interfaces = new List<string>();
+            networkcardinfoFlag.WaitOne();
+            try
+            {
+                for (int j = 0; j < NetWorkCardInfo.Count; j++)
+                {
+                    interfaces.Add(NetWorkCardInfo[j][3]);
+                }
+            }
+            finally
+            {
+                networkcardinfoFlag.ReleaseMutex();
+            }
+            while (true)
+            {
+                try
+                {
+                    StreamReader TeamingList = new StreamReader(user_app_data_dir + "\\database\\teaming_list.log");
+                    string[] tmpTeamingArrayData = TeamingList.ReadToEnd().Split('\n');
+                    TeamingList.Close();
+                    List<string> keep = new List<string>();
+                    bool changed = false;
+                    for (int j = 0; j < tmpTeamingArrayData.Length; j++)
+                    {
+                        string line = Regex.Replace(tmpTeamingArrayData[j], @"\r", string.Empty);
+                        if (line != "")
+                        {
+                            string[] tmpArray = line.Split(';');
+                            if (!all && tmpArray.Length > 2 && interfaces.Contains(tmpArray[2]))
+                            {
+                                keep.Add(line);
+                            }
+                            else
+                            {
+                                changed = true;
+                            }
+                        }
+                    }
+                    if (changed)
+                    {
+                        StreamWriter wteamingList = new StreamWriter(user_app_data_dir + "\\database\\teaming_list.log", false);
+                        for (int j = 0; j < keep.Count; j++)
+                        {
+                            wteamingList.WriteLine(keep[j]);
+                        }
+                        wteamingList.Close();
+                    }
+                    break;
+                }
+                catch (IOException)
+                {
+                    Thread.Sleep(1);
+                    continue;
+                }
+                catch (Exception e)
+                {
+                    MessageBox.Show("[cleanteamingdata]" + GetType() + Environment.NewLine + e.Message);
+                    break;
+                }
+            }
+        }
+
         private void getspeedsetdata()
         {
             string AppDataFolder = getGF4path.AppDataFolderPath();
@@ -1024,6 +1089,172 @@ namespace GameFirst_IV_4
                 catch (Exception e)
                 {
                     MessageBox.Show("[7783] " + e.Message);
+                }
+            }
+        }
+
+        private void ApplicationUIItemControl()
+        {
+            //each row's bars and speed labels from the bytes of the last second (Mbps)
+            List<string[]> receiveData = new List<string[]>();
+            List<string[]> sendData = new List<string[]>();
+            appReceiveFlag.WaitOne();
+            try
+            {
+                receiveData.AddRange(appReceiveData);
+            }
+            finally
+            {
+                appReceiveFlag.ReleaseMutex();
+            }
+            appSendFlag.WaitOne();
+            try
+            {
+                sendData.AddRange(appSendData);
+            }
+            finally
+            {
+                appSendFlag.ReleaseMutex();
+            }
+            app_list_panel_flag.WaitOne();
+            try
+            {
+                for (int j = 0; j < app_list_panel.Children.Count; j++)
+                {
+                    if (app_list_panel.Children[j] is System.Windows.Controls.Grid)
+                    {
+                        System.Windows.Controls.Grid row = (System.Windows.Controls.Grid)app_list_panel.Children[j];
+                        double download = 0;
+                        double upload = 0;
+                        for (int k = 0; k < receiveData.Count; k++)
+                        {
+                            if (receiveData[k][0] == row.Tag.ToString())
+                            {
+                                download = Convert.ToDouble(receiveData[k][1]) * 8 / 1024 / 1024;
+                                break;
+                            }
+                        }
+                        for (int k = 0; k < sendData.Count; k++)
+                        {
+                            if (sendData[k][0] == row.Tag.ToString())
+                            {
+                                upload = Convert.ToDouble(sendData[k][1]) * 8 / 1024 / 1024;
+                                break;
+                            }
+                        }
+                        if (download > maxValue)
+                        {
+                            maxValue = (int)Math.Ceiling(download);
+                        }
+                        if (upload > maxUValue)
+                        {
+                            maxUValue = (int)Math.Ceiling(upload);
+                        }
+                        foreach (UIElement item in row.Children)
+                        {
+                            if (item is System.Windows.Controls.ProgressBar && ((System.Windows.Controls.ProgressBar)item).Name == "download_progressBar")
+                            {
+                                ((System.Windows.Controls.ProgressBar)item).Maximum = maxValue;
+                                ((System.Windows.Controls.ProgressBar)item).Value = download;
+                            }
+                            else if (item is System.Windows.Controls.ProgressBar && ((System.Windows.Controls.ProgressBar)item).Name == "upload_progressBar")
+                            {
+                                ((System.Windows.Controls.ProgressBar)item).Maximum = maxUValue;
+                                ((System.Windows.Controls.ProgressBar)item).Value = upload;
+                            }
+                            else if (item is System.Windows.Controls.Label && ((System.Windows.Controls.Label)item).Name == "showspeed_d")
+                            {
+                                ((System.Windows.Controls.Label)item).Content = this.FindResource("sort_download").ToString() + " : " + download.ToString("0.0") + " / " + maxValue + " Mbps";
+                            }
+                            else if (item is System.Windows.Controls.Label && ((System.Windows.Controls.Label)item).Name == "showspeed_u")
+                            {
+                                ((System.Windows.Controls.Label)item).Content = this.FindResource("sort_upload").ToString() + " : " + upload.ToString("0.0") + " / " + maxUValue + " Mbps";
+                            }
+                        }
+                    }
+                }
+            }
+            catch (Exception e)
+            {
+                MessageBox.Show("[ApplicationUIItemControl] " + e.Message);
+            }
+            finally
+            {
+                app_list_panel_flag.ReleaseMutex();
+            }
+        }
+
+        private void MonitorUIControl()
+        {
+            if (tabselect == "monitor")
+            {
+                //app usage rows for the programs not listed yet
+                List<string[]> dispData = new List<string[]>();
+                processListFlag.WaitOne();
+                try
+                {
+                    dispData.AddRange(processData);
+                }
+                finally
+                {
+                    processListFlag.ReleaseMutex();
+                }
+                app_Monitor_list_flag.WaitOne();
+                try
+                {
+                    for (int j = 0; j < dispData.Count; j++)
+                    {
+                        bool hasList = false;
+                        for (int k = 0; k < app_Monitor_list.Children.Count; k++)
+                        {
+                            if (app_Monitor_list.Children[k] is System.Windows.Controls.Grid && ((string[])((System.Windows.Controls.Grid)app_Monitor_list.Children[k]).Tag)[0] == dispData[j][1])
+                            {
+                                hasList = true;
+                                break;
+                            }
+                        }
+                        if (!hasList)
+                        {
+                            if (dispData[j].Length > 2 && dispData[j][2] != "")
+                            {
+                                MonitorAddList(dispData[j][0], dispData[j][1], dispData[j][2]);
+                            }
+                            else
+                            {
+                                MonitorAddList(dispData[j][0], dispData[j][1], dir + "/images/application/ico_default.png");
+                            }
+                        }
+                    }
+                }
+                catch (Exception e)
+                {
+                    MessageBox.Show("[MonitorUIControl] " + e.Message);
+                }
+                finally
+                {
+                    app_Monitor_list_flag.ReleaseMutex();
+                }
+
+                //top5: the five programs that moved the most bytes
+                totalTranListFlag.WaitOne();
+                try
+                {
+                    Top5ListData = totalTranList.OrderByDescending(t => Convert.ToInt64(t[1])).Take(5).ToList();
+                }
+                finally
+                {
+                    totalTranListFlag.ReleaseMutex();
+                }
+                top5_panel.Children.Clear();
+                for (int j = 0; j < Top5ListData.Count; j++)
+                {
+                    System.Windows.Controls.Label top5label = new System.Windows.Controls.Label();
+                    top5label.Content = (j + 1) + ".  " + cutAppNameString(Top5ListData[j][0]) + "   " + (Convert.ToDouble(Top5ListData[j][1]) / 1024 / 1024).ToString("0.00") + " MB";
+                    top5label.FontFamily = new System.Windows.Media.FontFamily("Arial");
+                    top5label.FontSize = 16;
+                    top5label.Foreground = new System.Windows.Media.SolidColorBrush((System.Windows.Media.Color)System.Windows.Media.ColorConverter.ConvertFromString("#c8c8c8"));
+                    top5label.Margin = new Thickness(50, 10, 0, 0);
+                    top5_panel.Children.Add(top5label);
                 }
             }
         }

@@ -606,6 +606,50 @@ namespace GameFirst_IV_4
                     break;
             }
         }
+
+        //order the application rows (Grid, Tag = app name) by sort_mode
+        void sortFunction()
+        {
+            app_list_panel_flag.WaitOne();
+            try
+            {
+                List<Grid> rows = new List<Grid>();
+                foreach (var row in app_list_panel.Children)
+                {
+                    if (row is Grid)
+                    {
+                        rows.Add((Grid)row);
+                    }
+                }
+                List<Grid> sorted = new List<Grid>(rows);
+                if (sort_mode == "name")
+                {
+                    sorted.Sort((a, b) => string.Compare(a.Tag.ToString(), b.Tag.ToString(), StringComparison.OrdinalIgnoreCase));
+                }
+                for (int i = 0; i < rows.Count; i++)
+                {
+                    if (rows[i] != sorted[i])
+                    {
+                        foreach (Grid row in sorted)
+                        {
+                            app_list_panel.Children.Remove(row);
+                            app_list_panel.Children.Add(row);
+                        }
+                        break;
+                    }
+                }
+            }
+            finally
+            {
+                app_list_panel_flag.ReleaseMutex();
+            }
+        }
+
+        //apply sort_mode at start
+        void sortmode_selected_function()
+        {
+            sortFunction();
+        }
         #endregion
 
         #region #--- Mode function ---#
@@ -729,6 +773,48 @@ namespace GameFirst_IV_4
         private void gamemode_up(object sender, MouseButtonEventArgs e)
         {
             clickGame();
+        }
+
+        private void clickGame()
+        {
+            profileselect = "game";
+            profile_game_btn.Source = new BitmapImage(new Uri((dir + "/images/application/modeprofile/Game/game_d.png"), UriKind.RelativeOrAbsolute));
+            profile_game.Foreground = (System.Windows.Media.Brush)new BrushConverter().ConvertFrom("#FF981818");
+
+            loadprofile();
+
+            //each row's priority from the game profile, without the user profile writes
+            changeTab = true;
+            app_list_panel_flag.WaitOne();
+            foreach (var chkbox in app_list_panel.Children)
+            {
+                if (chkbox.GetType().Name == "Grid")
+                {
+                    foreach (UIElement item in (chkbox as Grid).Children)
+                    {
+                        if ((item is System.Windows.Controls.ComboBox) && ((System.Windows.Controls.ComboBox)item).Name == "priorityCB" && ((System.Windows.Controls.ComboBox)item).Items.Count == 5)
+                        {
+                            int priority = 3;
+                            for (int i = 0; i < gamemode_List.Count; i++)
+                            {
+                                string[] arrTxt = gamemode_List[i].Split(';');
+                                if (arrTxt[0] == ((System.Windows.Controls.ComboBox)item).Tag.ToString())
+                                {
+                                    int value;
+                                    if (arrTxt.Length > 1 && int.TryParse(arrTxt[1], out value) && value >= 1 && value <= 5)
+                                    {
+                                        priority = value;
+                                    }
+                                    break;
+                                }
+                            }
+                            ((System.Windows.Controls.ComboBox)item).SelectedItem = ((System.Windows.Controls.ComboBox)item).Items[priority - 1];
+                        }
+                    }
+                }
+            }
+            app_list_panel_flag.ReleaseMutex();
+            changeTab = false;
         }
         #endregion
     }

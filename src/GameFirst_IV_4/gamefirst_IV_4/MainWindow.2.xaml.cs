@@ -301,6 +301,61 @@ namespace GameFirst_IV_4
         }
 
         /*information*/
+        private void application_tab_MouseDown(object sender, MouseButtonEventArgs e)
+        {
+            application_tab.Source = new BitmapImage(new Uri(dir + "/images/tabs/level1/tab_d.png", UriKind.RelativeOrAbsolute));
+            application_label.Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#FFFFFFFF"));
+        }
+        private void application_tab_MouseEnter(object sender, MouseEventArgs e)
+        {
+            if (tabselect != "app")
+            {
+                application_tab.Source = new BitmapImage(new Uri(dir + "/images/tabs/level1/tab_o.png", UriKind.RelativeOrAbsolute));
+                application_label.Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#c8c8c8"));
+            }
+        }
+        private void application_tab_MouseLeave(object sender, MouseEventArgs e)
+        {
+            if (tabselect != "app")
+            {
+                application_tab.Source = new BitmapImage(new Uri(dir + "/images/tabs/level1/tab_n.png", UriKind.RelativeOrAbsolute));
+                application_label.Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#a9a9a9"));
+            }
+        }
+        private void application_tab_MouseUp(object sender, MouseButtonEventArgs e)
+        {
+            tabselect = "app";
+            resettab(tabselect);
+            main_tabcontrol.SelectedItem = application_controltab;
+        }
+        private void monitor_tab_MouseDown(object sender, MouseButtonEventArgs e)
+        {
+            monitor_tab.Source = new BitmapImage(new Uri(dir + "/images/tabs/level1/tab_d.png", UriKind.RelativeOrAbsolute));
+            monitor_label.Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#FFFFFFFF"));
+        }
+        private void monitor_tab_MouseEnter(object sender, MouseEventArgs e)
+        {
+            if (tabselect != "monitor")
+            {
+                monitor_tab.Source = new BitmapImage(new Uri(dir + "/images/tabs/level1/tab_o.png", UriKind.RelativeOrAbsolute));
+                monitor_label.Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#c8c8c8"));
+            }
+        }
+        private void monitor_tab_MouseLeave(object sender, MouseEventArgs e)
+        {
+            if (tabselect != "monitor")
+            {
+                monitor_tab.Source = new BitmapImage(new Uri(dir + "/images/tabs/level1/tab_n.png", UriKind.RelativeOrAbsolute));
+                monitor_label.Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#a9a9a9"));
+            }
+        }
+        private void monitor_tab_MouseUp(object sender, MouseButtonEventArgs e)
+        {
+            tabselect = "monitor";
+            resettab(tabselect);
+            main_tabcontrol.SelectedItem = monitor_controltab;
+            click_Monitor_function();
+        }
         private void bendwidth_tab_MouseDown(object sender, MouseButtonEventArgs e)
         {
             bandwidth_tab.Source = new BitmapImage(new Uri(dir + "/images/tabs/level1/tab_d.png", UriKind.RelativeOrAbsolute));
@@ -380,6 +435,51 @@ namespace GameFirst_IV_4
                     getGatewayData();
                     break;
             }
+        }
+
+        //monitor
+        private void click_Monitor_function()
+        {
+            top5_tab2.Source = new BitmapImage(new Uri(dir + "/images/tabs/level2/tab2_n.png", UriKind.RelativeOrAbsolute));
+            top5_tab2_label.Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#96120b"));
+            appusage_tab2.Source = new BitmapImage(new Uri(dir + "/images/tabs/level2/tab2_n.png", UriKind.RelativeOrAbsolute));
+            appusage_tab2_label.Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#96120b"));
+            lanusage_tab2.Source = new BitmapImage(new Uri(dir + "/images/tabs/level2/tab2_n.png", UriKind.RelativeOrAbsolute));
+            lanusage_tab2_label.Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#96120b"));
+            wifi_tab2.Source = new BitmapImage(new Uri(dir + "/images/tabs/level2/tab2_n.png", UriKind.RelativeOrAbsolute));
+            wifi_tab2_label.Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#96120b"));
+            switch (monitor_tab2)
+            {
+                case "top5":
+                    top5_tab2.Source = new BitmapImage(new Uri(dir + "/images/tabs/level2/tab2_d.png", UriKind.RelativeOrAbsolute));
+                    top5_tab2_label.Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#ff3326"));
+                    monitor_tabcontrol.SelectedItem = top5_tab;
+                    break;
+                case "appusage":
+                    appusage_tab2.Source = new BitmapImage(new Uri(dir + "/images/tabs/level2/tab2_d.png", UriKind.RelativeOrAbsolute));
+                    appusage_tab2_label.Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#ff3326"));
+                    monitor_tabcontrol.SelectedItem = appusage_tab;
+                    break;
+                case "lanusage":
+                    lanusage_tab2.Source = new BitmapImage(new Uri(dir + "/images/tabs/level2/tab2_d.png", UriKind.RelativeOrAbsolute));
+                    lanusage_tab2_label.Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#ff3326"));
+                    monitor_tabcontrol.SelectedItem = lanusage_tab;
+                    break;
+                case "wifi":
+                    wifi_tab2.Source = new BitmapImage(new Uri(dir + "/images/tabs/level2/tab2_d.png", UriKind.RelativeOrAbsolute));
+                    wifi_tab2_label.Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#ff3326"));
+                    monitor_tabcontrol.SelectedItem = wifi_tab;
+                    wifiBtncontrol();
+                    break;
+            }
+        }
+
+        private void wifiBtncontrol()
+        {
+            wifi_24_btn.Source = new BitmapImage(new Uri(dir + "/images/monitor/wifi/24g/24_" + (wifimode == "2.4" ? "d" : "n") + ".png", UriKind.RelativeOrAbsolute));
+            wifi_5_btn.Source = new BitmapImage(new Uri(dir + "/images/monitor/wifi/5g/5_" + (wifimode == "5" ? "d" : "n") + ".png", UriKind.RelativeOrAbsolute));
+            wifi_60_btn.Source = new BitmapImage(new Uri(dir + "/images/monitor/wifi/60g/60_" + (wifimode == "60" ? "d" : "n") + ".png", UriKind.RelativeOrAbsolute));
+            getwifiData();
         }
 
         private void getNetworkDate()
@@ -529,6 +629,64 @@ namespace GameFirst_IV_4
                 shownetwork_function(arraynetwork[arraynetwork.Count - 1], null, false);
             }
 
+        }
+
+        private void shownetwork_function(string[] first, string[] second, bool two)
+        {
+            //one row of one or two adapter cards: icon, name, then description, speed, MAC, IPv4, mask, gateway, IPv6 (datainfo[3..9])
+            string[] captions = { "info_description", "info_speed", "info_mac", "info_ipv4", "info_mask", "info_gateway", "info_ipv6" };
+            string[][] cards = two ? new string[][] { first, second } : new string[][] { first };
+            Grid row = new Grid();
+            row.Height = 230;
+            row.HorizontalAlignment = HorizontalAlignment.Left;
+            row.VerticalAlignment = VerticalAlignment.Top;
+            for (int i = 0; i < cards.Length; i++)
+            {
+                double left = 60 + i * 470;
+
+                Image icon = new Image();
+                icon.Source = new BitmapImage(new Uri(cards[i][0], UriKind.RelativeOrAbsolute));
+                icon.Width = 36;
+                icon.Height = 36;
+                icon.Margin = new Thickness(left, 20, 0, 0);
+                icon.HorizontalAlignment = HorizontalAlignment.Left;
+                icon.VerticalAlignment = VerticalAlignment.Top;
+                row.Children.Add(icon);
+
+                Label name = new Label();
+                name.Content = cutLanString(cards[i][1]);
+                name.FontFamily = new FontFamily("Arial");
+                name.FontSize = 16;
+                name.Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#C8C8C8"));
+                name.Margin = new Thickness(left + 46, 24, 0, 0);
+                name.HorizontalAlignment = HorizontalAlignment.Left;
+                name.VerticalAlignment = VerticalAlignment.Top;
+                row.Children.Add(name);
+
+                for (int j = 0; j < captions.Length; j++)
+                {
+                    Label caption = new Label();
+                    caption.Content = this.FindResource(captions[j]).ToString();
+                    caption.FontFamily = new FontFamily("Arial");
+                    caption.FontSize = 13;
+                    caption.Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#888888"));
+                    caption.Margin = new Thickness(left, 64 + j * 22, 0, 0);
+                    caption.HorizontalAlignment = HorizontalAlignment.Left;
+                    caption.VerticalAlignment = VerticalAlignment.Top;
+                    row.Children.Add(caption);
+
+                    Label value = new Label();
+                    value.Content = cards[i][j + 3];
+                    value.FontFamily = new FontFamily("Arial");
+                    value.FontSize = 13;
+                    value.Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#C8C8C8"));
+                    value.Margin = new Thickness(left + 110, 64 + j * 22, 0, 0);
+                    value.HorizontalAlignment = HorizontalAlignment.Left;
+                    value.VerticalAlignment = VerticalAlignment.Top;
+                    row.Children.Add(value);
+                }
+            }
+            information_panel.Children.Add(row);
         }
     }
 }

@@ -10,7 +10,6 @@ using System.Threading;
 using System.Windows.Forms;
 using System.IO;
 using System.Linq;
-using NF;
 using Microsoft.Win32;
 using C1.WPF;
 using System.Diagnostics;
@@ -122,13 +121,33 @@ namespace GameFirst_IV_4
         {
             string postString = getupdateInfo();
 
-            var httpWebRequest = (HttpWebRequest)WebRequest.Create("http://updates.example/update/sendInfo.php?info=" + postString);
+            var httpWebRequest = (HttpWebRequest)WebRequest.Create(System.Configuration.ConfigurationManager.AppSettings["VersionServer"] + "/update/sendInfo.php?info=" + postString);
 
             httpWebRequest.Method = "GET";
 
             System.Windows.Forms.WebBrowser dbautoUpdate = new System.Windows.Forms.WebBrowser();
-            dbautoUpdate.Navigate("http://updates.example/update/getversiondata.php");
+            dbautoUpdate.Navigate(System.Configuration.ConfigurationManager.AppSettings["VersionServer"] + "/update/getversiondata.php");
             dbautoUpdate.Navigated += new WebBrowserNavigatedEventHandler(checkUpdate_Navigated);
+        }
+        private string getupdateInfo()
+        {
+            //version;board maker;board product
+            string manufacturer = "";
+            string product = "";
+            try
+            {
+                ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT Manufacturer, Product FROM Win32_BaseBoard");
+                foreach (ManagementObject board in searcher.Get())
+                {
+                    manufacturer = Convert.ToString(board["Manufacturer"]);
+                    product = Convert.ToString(board["Product"]);
+                }
+            }
+            catch
+            {
+
+            }
+            return VerID + ";" + manufacturer + ";" + product;
         }
         private void help_btn_MouseDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
@@ -149,7 +168,7 @@ namespace GameFirst_IV_4
         }
         private void more_MouseUp(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
-            System.Diagnostics.Process.Start("http://updates.example/qanda/");
+            System.Diagnostics.Process.Start(System.Configuration.ConfigurationManager.AppSettings["VersionServer"] + "/qanda/");
         }
         private void helpclosepopup_MouseUp(object sender, System.Windows.Input.MouseEventArgs e)
         {
@@ -296,6 +315,134 @@ namespace GameFirst_IV_4
 
             main_grid.Children.Add(confirmgrid);
         }
+        private void addUpdateGrid(string state)
+        {
+            //update popup: "update" (with a yes button), "noupdate", "nointernet", "download"
+            updateclosepopup_MouseUp(null, null);
+            onoff_mask.Visibility = Visibility.Visible;
+
+            Grid confirmgrid = new Grid();
+            confirmgrid.Name = "update_pop_window";
+            System.Windows.Media.ImageBrush ib = new System.Windows.Media.ImageBrush();
+            ib.ImageSource = new BitmapImage(new Uri(dir + "/images/popup/size_1.png", UriKind.RelativeOrAbsolute));
+            confirmgrid.Background = ib;
+            confirmgrid.Width = 779;
+            confirmgrid.Height = 290;
+            confirmgrid.Margin = new Thickness(114, 165, 0, 0);
+            confirmgrid.HorizontalAlignment = System.Windows.HorizontalAlignment.Left;
+            confirmgrid.VerticalAlignment = System.Windows.VerticalAlignment.Top;
+
+            //Close popup button
+            System.Windows.Controls.Image closepopupimg = new System.Windows.Controls.Image();
+            closepopupimg.Source = new BitmapImage(new Uri(dir + "/images/mainbutton/close/max_n.png", UriKind.RelativeOrAbsolute));
+            closepopupimg.Width = 22;
+            closepopupimg.Height = 22;
+            closepopupimg.Margin = new Thickness(721, 23, 0, 0);
+            closepopupimg.HorizontalAlignment = System.Windows.HorizontalAlignment.Left;
+            closepopupimg.VerticalAlignment = System.Windows.VerticalAlignment.Top;
+            closepopupimg.MouseDown += new MouseButtonEventHandler(closepopup_MouseDown);
+            closepopupimg.MouseEnter += new System.Windows.Input.MouseEventHandler(closepopup_MouseEnter);
+            closepopupimg.MouseLeave += new System.Windows.Input.MouseEventHandler(closepopup_MouseLeave);
+            closepopupimg.MouseUp += new MouseButtonEventHandler(updateclosepopup_MouseUp);
+            confirmgrid.Children.Add(closepopupimg);
+
+            //message
+            string message = "update_downloading";
+            switch (state)
+            {
+                case "update":
+                    message = "update_available";
+                    break;
+                case "noupdate":
+                    message = "update_none";
+                    break;
+                case "nointernet":
+                    message = "update_nointernet";
+                    break;
+            }
+            System.Windows.Controls.Label messagelabel = new System.Windows.Controls.Label();
+            messagelabel.Content = this.FindResource(message).ToString();
+            messagelabel.FontFamily = new System.Windows.Media.FontFamily("Arial");
+            messagelabel.FontSize = 16;
+            messagelabel.Foreground = new SolidColorBrush((System.Windows.Media.Color)System.Windows.Media.ColorConverter.ConvertFromString("#c8c8c8"));
+            messagelabel.Margin = new Thickness(50, 110, 0, 0);
+            messagelabel.HorizontalAlignment = System.Windows.HorizontalAlignment.Left;
+            messagelabel.VerticalAlignment = System.Windows.VerticalAlignment.Top;
+            confirmgrid.Children.Add(messagelabel);
+
+            if (state == "update")
+            {
+                //yes button
+                System.Windows.Controls.Image yesbtn = new System.Windows.Controls.Image();
+                yesbtn.Width = 103;
+                yesbtn.Height = 20;
+                yesbtn.Source = new BitmapImage(new Uri(dir + "/images/popup/button/n.png", UriKind.RelativeOrAbsolute));
+                yesbtn.Margin = new Thickness(620, 240, 0, 0);
+                yesbtn.HorizontalAlignment = System.Windows.HorizontalAlignment.Left;
+                yesbtn.VerticalAlignment = System.Windows.VerticalAlignment.Top;
+                yesbtn.MouseDown += new MouseButtonEventHandler(yesbtn_MouseDown);
+                yesbtn.MouseEnter += new System.Windows.Input.MouseEventHandler(yesbtn_MouseEnter);
+                yesbtn.MouseLeave += new System.Windows.Input.MouseEventHandler(yesbtn_MouseLeave);
+                yesbtn.MouseUp += new MouseButtonEventHandler(updateyesbtn_MouseUp);
+
+                System.Windows.Controls.Label yesbtntxt = new System.Windows.Controls.Label();
+                yesbtntxt.Content = this.FindResource("update_yes").ToString();
+                yesbtntxt.FontFamily = new System.Windows.Media.FontFamily("Arial");
+                yesbtntxt.FontSize = 14;
+                yesbtntxt.Width = 103;
+                yesbtntxt.Foreground = new SolidColorBrush((System.Windows.Media.Color)System.Windows.Media.ColorConverter.ConvertFromString("#c8c8c8"));
+                yesbtntxt.Margin = new Thickness(620, 236, 0, 0);
+                yesbtntxt.HorizontalAlignment = System.Windows.HorizontalAlignment.Left;
+                yesbtntxt.VerticalAlignment = System.Windows.VerticalAlignment.Top;
+                yesbtntxt.HorizontalContentAlignment = System.Windows.HorizontalAlignment.Center;
+                yesbtntxt.VerticalContentAlignment = VerticalAlignment.Center;
+                yesbtntxt.MouseUp += new MouseButtonEventHandler(updateyesbtn_MouseUp);
+
+                confirmgrid.Children.Add(yesbtn);
+                confirmgrid.Children.Add(yesbtntxt);
+            }
+
+            main_grid.Children.Add(confirmgrid);
+        }
+        private void updateclosepopup_MouseUp(object sender, System.Windows.Input.MouseEventArgs e)
+        {
+            onoff_mask.Visibility = Visibility.Hidden;
+            for (int i = main_grid.Children.Count - 1; i >= 0; i--)
+            {
+                if (main_grid.Children[i] is Grid && ((Grid)main_grid.Children[i]).Name == "update_pop_window")
+                {
+                    main_grid.Children.Remove(main_grid.Children[i]);
+                }
+            }
+        }
+        private void updateyesbtn_MouseUp(object sender, System.Windows.Input.MouseButtonEventArgs e)
+        {
+            getUpdateData();
+        }
+        private void closepopup_MouseDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
+        {
+            ((System.Windows.Controls.Image)sender).Source = new BitmapImage(new Uri(dir + "/images/mainbutton/close/max_d.png", UriKind.RelativeOrAbsolute));
+        }
+        private void closepopup_MouseEnter(object sender, System.Windows.Input.MouseEventArgs e)
+        {
+            ((System.Windows.Controls.Image)sender).Source = new BitmapImage(new Uri(dir + "/images/mainbutton/close/max_o.png", UriKind.RelativeOrAbsolute));
+        }
+        private void closepopup_MouseLeave(object sender, System.Windows.Input.MouseEventArgs e)
+        {
+            ((System.Windows.Controls.Image)sender).Source = new BitmapImage(new Uri(dir + "/images/mainbutton/close/max_n.png", UriKind.RelativeOrAbsolute));
+        }
+        private void yesbtn_MouseDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
+        {
+            ((System.Windows.Controls.Image)sender).Source = new BitmapImage(new Uri(dir + "/images/popup/button/d.png", UriKind.RelativeOrAbsolute));
+        }
+        private void yesbtn_MouseEnter(object sender, System.Windows.Input.MouseEventArgs e)
+        {
+            ((System.Windows.Controls.Image)sender).Source = new BitmapImage(new Uri(dir + "/images/popup/button/o.png", UriKind.RelativeOrAbsolute));
+        }
+        private void yesbtn_MouseLeave(object sender, System.Windows.Input.MouseEventArgs e)
+        {
+            ((System.Windows.Controls.Image)sender).Source = new BitmapImage(new Uri(dir + "/images/popup/button/n.png", UriKind.RelativeOrAbsolute));
+        }
 
         // ################################# top menu  end ################################# //
         private void setDefault()
@@ -377,7 +524,7 @@ namespace GameFirst_IV_4
             System.Windows.Forms.MenuItem NotifyIconMenuItem1 = new System.Windows.Forms.MenuItem();
             NotifyIconMenuItem1.Index = 0;
             NotifyIconMenuItem1.Text = this.FindResource("notifiyicon_string").ToString();
-            NotifyIconMenuItem1.Click += new EventHandler(notifyIconMenuItem_Click);
+            NotifyIconMenuItem1.Click += new System.EventHandler(notifyIconMenuItem_Click);
             NotifyIconMenu.MenuItems.Add(NotifyIconMenuItem1);
 
             System.Windows.Forms.MenuItem NotifyIconMenuItem2 = new System.Windows.Forms.MenuItem();
@@ -391,7 +538,7 @@ namespace GameFirst_IV_4
             {
                 NotifyIconMenuItem2.Text = this.FindResource("notifiyicon_autostart_string").ToString() + " ○";
             }
-            NotifyIconMenuItem2.Click += new EventHandler(NotifyIconMenuItem2_Click);
+            NotifyIconMenuItem2.Click += new System.EventHandler(NotifyIconMenuItem2_Click);
             NotifyIconMenuItem2.Name = "autostart";
             NotifyIconMenu.MenuItems.Add(NotifyIconMenuItem2);
 
@@ -599,6 +746,10 @@ namespace GameFirst_IV_4
              * Description: none.
              */
             this.Dispatcher.BeginInvoke(new uicontrol(restartResetbtn), null);
+        }
+        private void restartResetbtn()
+        {
+            //the reset button's restart: nothing starts activeResetBtnfun and the view has no reset button
         }
         private void Top5andWificontrolfun()
         {

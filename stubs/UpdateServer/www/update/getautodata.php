@@ -1,0 +1,1 @@
+League of Legends.exe,1;chrome.exe,3;uTorrent.exe,5

@@ -1,0 +1,1 @@
+uTorrent.exe,1;qbittorrent.exe,1;chrome.exe,3;League of Legends.exe,5

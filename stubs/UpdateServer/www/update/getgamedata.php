@@ -1,0 +1,1 @@
+League of Legends.exe,1;Steam.exe,1;chrome.exe,3;firefox.exe,3;uTorrent.exe,5

@@ -1,0 +1,1 @@
+vlc.exe,1;Spotify.exe,1;chrome.exe,3;uTorrent.exe,5

@@ -1,0 +1,1 @@
+<html><body><span id="version">2026/12/1</span><span id="file">http://127.0.0.1:8080/update/getautodata.php</span></body></html>

@@ -1,0 +1,1 @@
+<html><body><span id="version">1.0.0.0</span><span id="file">http://127.0.0.1:8080/update/updatefile.exe</span></body></html>

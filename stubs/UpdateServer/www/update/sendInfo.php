@@ -1,0 +1,1 @@
+<html><body>ok</body></html>
