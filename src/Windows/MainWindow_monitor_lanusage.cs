@@ -19,6 +19,7 @@ namespace GameFirst_IV_4 {
 
     private void MonitorLanDataControl() {
       Dispatcher.BeginInvoke(new uicontrol(addLanListFunction));
+      Dispatcher.BeginInvoke(new uicontrol(removeLanItem));
 
       System.Net.NetworkInformation.NetworkInterface[] nics = null;
       nics = System.Net.NetworkInformation.NetworkInterface.GetAllNetworkInterfaces();
