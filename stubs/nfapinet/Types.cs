@@ -13,8 +13,8 @@ namespace nfapinet
     [Flags]
     public enum NF_FILTERING_FLAG
     {
-        NF_FILTER = 2,
-        NF_INDICATE_CONNECT_REQUESTS = 16
+        NF_FILTER = 1,
+        NF_INDICATE_CONNECT_REQUESTS = 2
     }
 
     public struct NF_TCP_CONN_INFO
