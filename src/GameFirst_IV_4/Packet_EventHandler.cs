@@ -2275,7 +2275,10 @@ namespace GameFirst_IV_4
 										{
 											if (blocklist[go][0] == p)
 											{
-												isBlockPacket = true;
+												if (blocklist[go][1] == "1")
+												{
+													isBlockPacket = true;
+												}
 												break;
 											}
 										}
@@ -3310,6 +3313,17 @@ namespace GameFirst_IV_4
 								}
 							}
 						}
+						else
+						{
+							try
+							{
+								NFAPI.nf_udpPostSend(id, remoteAddress, buf, len, options);
+							}
+							catch
+							{
+
+							}
+						}
 					}
 					else
 					{
@@ -3321,14 +3335,6 @@ namespace GameFirst_IV_4
 						{
 
 						}
-					}
-					try
-					{
-						NFAPI.nf_udpPostSend(id, remoteAddress, buf, len, options);
-					}
-					catch
-					{
-
 					}
 				}
 			}
