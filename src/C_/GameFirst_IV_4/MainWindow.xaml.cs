@@ -1162,6 +1162,24 @@ namespace GameFirst_IV_4
                                 ((System.Windows.Controls.ProgressBar)item).Maximum = maxUValue;
                                 ((System.Windows.Controls.ProgressBar)item).Value = upload;
                             }
+                            else if (item is System.Windows.Controls.Slider && ((System.Windows.Controls.Slider)item).Name == "slider_d")
+                            {
+                                bool noLimit = ((System.Windows.Controls.Slider)item).Value == ((System.Windows.Controls.Slider)item).Maximum;
+                                ((System.Windows.Controls.Slider)item).Maximum = maxValue;
+                                if (noLimit)
+                                {
+                                    ((System.Windows.Controls.Slider)item).Value = maxValue;
+                                }
+                            }
+                            else if (item is System.Windows.Controls.Slider && ((System.Windows.Controls.Slider)item).Name == "slider_u")
+                            {
+                                bool noLimit = ((System.Windows.Controls.Slider)item).Value == ((System.Windows.Controls.Slider)item).Maximum;
+                                ((System.Windows.Controls.Slider)item).Maximum = maxUValue;
+                                if (noLimit)
+                                {
+                                    ((System.Windows.Controls.Slider)item).Value = maxUValue;
+                                }
+                            }
                             else if (item is System.Windows.Controls.Label && ((System.Windows.Controls.Label)item).Name == "showspeed_d")
                             {
                                 ((System.Windows.Controls.Label)item).Content = this.FindResource("sort_download").ToString() + " : " + download.ToString("0.0") + " / " + maxValue + " Mbps";
