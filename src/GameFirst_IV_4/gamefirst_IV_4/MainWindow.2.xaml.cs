@@ -476,10 +476,34 @@ namespace GameFirst_IV_4
 
         private void wifiBtncontrol()
         {
-            wifi_24_btn.Source = new BitmapImage(new Uri(dir + "/images/monitor/wifi/24g/24_" + (wifimode == "2.4" ? "d" : "n") + ".png", UriKind.RelativeOrAbsolute));
-            wifi_5_btn.Source = new BitmapImage(new Uri(dir + "/images/monitor/wifi/5g/5_" + (wifimode == "5" ? "d" : "n") + ".png", UriKind.RelativeOrAbsolute));
-            wifi_60_btn.Source = new BitmapImage(new Uri(dir + "/images/monitor/wifi/60g/60_" + (wifimode == "60" ? "d" : "n") + ".png", UriKind.RelativeOrAbsolute));
-            getwifiData();
+            if (wifimode == "2.4")
+            {
+                wifi_24_btn.Source = new BitmapImage(new Uri(dir + "/images/monitor/wifi/24g/24_d.png", UriKind.RelativeOrAbsolute));
+            }
+            else
+            {
+                wifi_24_btn.Source = new BitmapImage(new Uri(dir + "/images/monitor/wifi/24g/24_n.png", UriKind.RelativeOrAbsolute));
+            }
+            if (wifimode == "5")
+            {
+                wifi_5_btn.Source = new BitmapImage(new Uri(dir + "/images/monitor/wifi/5g/5_d.png", UriKind.RelativeOrAbsolute));
+            }
+            else
+            {
+                wifi_5_btn.Source = new BitmapImage(new Uri(dir + "/images/monitor/wifi/5g/5_n.png", UriKind.RelativeOrAbsolute));
+            }
+            if (wifimode == "60")
+            {
+                wifi_60_btn.Source = new BitmapImage(new Uri(dir + "/images/monitor/wifi/60g/60_d.png", UriKind.RelativeOrAbsolute));
+            }
+            else
+            {
+                wifi_60_btn.Source = new BitmapImage(new Uri(dir + "/images/monitor/wifi/60g/60_n.png", UriKind.RelativeOrAbsolute));
+            }
+            if (tabselect == "monitor" && monitor_tab2 == "wifi")
+            {
+                getwifiData();
+            }
         }
 
         private void getNetworkDate()
