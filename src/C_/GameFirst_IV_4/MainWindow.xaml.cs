@@ -1101,7 +1101,7 @@ namespace GameFirst_IV_4
             appReceiveFlag.WaitOne();
             try
             {
-                receiveData.AddRange(appReceiveData);
+                receiveData = appReceiveData.ToList();
             }
             finally
             {
@@ -1110,7 +1110,7 @@ namespace GameFirst_IV_4
             appSendFlag.WaitOne();
             try
             {
-                sendData.AddRange(appSendData);
+                sendData = appSendData.ToList();
             }
             finally
             {
@@ -1211,7 +1211,7 @@ namespace GameFirst_IV_4
                 processListFlag.WaitOne();
                 try
                 {
-                    dispData.AddRange(processData);
+                    dispData = processData.ToList();
                 }
                 finally
                 {
@@ -1254,15 +1254,34 @@ namespace GameFirst_IV_4
                 }
 
                 //top5: the five programs that moved the most bytes
+                List<string[]> tranData = new List<string[]>();
                 totalTranListFlag.WaitOne();
                 try
                 {
-                    Top5ListData = totalTranList.OrderByDescending(t => Convert.ToInt64(t[1])).Take(5).ToList();
+                    tranData = totalTranList.ToList();
                 }
                 finally
                 {
                     totalTranListFlag.ReleaseMutex();
                 }
+                List<string[]> top5 = new List<string[]>();
+                for (int j = 0; j < tranData.Count; j++)
+                {
+                    int k = top5.Count;
+                    while (k > 0 && Convert.ToInt64(top5[k - 1][1]) < Convert.ToInt64(tranData[j][1]))
+                    {
+                        k--;
+                    }
+                    if (k < 5)
+                    {
+                        top5.Insert(k, tranData[j]);
+                        if (top5.Count > 5)
+                        {
+                            top5.RemoveAt(5);
+                        }
+                    }
+                }
+                Top5ListData = top5;
                 top5_panel.Children.Clear();
                 for (int j = 0; j < Top5ListData.Count; j++)
                 {

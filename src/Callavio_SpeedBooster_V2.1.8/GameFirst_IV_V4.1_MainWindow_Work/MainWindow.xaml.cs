@@ -614,26 +614,36 @@ namespace GameFirst_IV_4
             try
             {
                 List<Grid> rows = new List<Grid>();
-                foreach (var row in app_list_panel.Children)
+                for (int i = 0; i < app_list_panel.Children.Count; i++)
                 {
-                    if (row is Grid)
+                    if (app_list_panel.Children[i] is Grid)
                     {
-                        rows.Add((Grid)row);
+                        rows.Add((Grid)app_list_panel.Children[i]);
                     }
                 }
                 List<Grid> sorted = new List<Grid>(rows);
                 if (sort_mode == "name")
                 {
-                    sorted.Sort((a, b) => string.Compare(a.Tag.ToString(), b.Tag.ToString(), StringComparison.OrdinalIgnoreCase));
+                    for (int i = 1; i < sorted.Count; i++)
+                    {
+                        Grid row = sorted[i];
+                        int j = i - 1;
+                        while (j >= 0 && String.Compare(sorted[j].Tag.ToString(), row.Tag.ToString(), StringComparison.OrdinalIgnoreCase) > 0)
+                        {
+                            sorted[j + 1] = sorted[j];
+                            j--;
+                        }
+                        sorted[j + 1] = row;
+                    }
                 }
                 for (int i = 0; i < rows.Count; i++)
                 {
                     if (rows[i] != sorted[i])
                     {
-                        foreach (Grid row in sorted)
+                        for (int j = 0; j < sorted.Count; j++)
                         {
-                            app_list_panel.Children.Remove(row);
-                            app_list_panel.Children.Add(row);
+                            app_list_panel.Children.Remove(sorted[j]);
+                            app_list_panel.Children.Add(sorted[j]);
                         }
                         break;
                     }
@@ -794,21 +804,37 @@ namespace GameFirst_IV_4
                     {
                         if ((item is System.Windows.Controls.ComboBox) && ((System.Windows.Controls.ComboBox)item).Name == "priorityCB" && ((System.Windows.Controls.ComboBox)item).Items.Count == 5)
                         {
-                            int priority = 3;
+                            string priority = "3";
                             for (int i = 0; i < gamemode_List.Count; i++)
                             {
                                 string[] arrTxt = gamemode_List[i].Split(';');
                                 if (arrTxt[0] == ((System.Windows.Controls.ComboBox)item).Tag.ToString())
                                 {
-                                    int value;
-                                    if (arrTxt.Length > 1 && int.TryParse(arrTxt[1], out value) && value >= 1 && value <= 5)
+                                    if (arrTxt.Length > 1)
                                     {
-                                        priority = value;
+                                        priority = arrTxt[1];
                                     }
                                     break;
                                 }
                             }
-                            ((System.Windows.Controls.ComboBox)item).SelectedItem = ((System.Windows.Controls.ComboBox)item).Items[priority - 1];
+                            switch (priority)
+                            {
+                                case "1":
+                                    ((System.Windows.Controls.ComboBox)item).SelectedItem = ((System.Windows.Controls.ComboBox)item).Items[0];
+                                    break;
+                                case "2":
+                                    ((System.Windows.Controls.ComboBox)item).SelectedItem = ((System.Windows.Controls.ComboBox)item).Items[1];
+                                    break;
+                                case "4":
+                                    ((System.Windows.Controls.ComboBox)item).SelectedItem = ((System.Windows.Controls.ComboBox)item).Items[3];
+                                    break;
+                                case "5":
+                                    ((System.Windows.Controls.ComboBox)item).SelectedItem = ((System.Windows.Controls.ComboBox)item).Items[4];
+                                    break;
+                                default:
+                                    ((System.Windows.Controls.ComboBox)item).SelectedItem = ((System.Windows.Controls.ComboBox)item).Items[2];
+                                    break;
+                            }
                         }
                     }
                 }
