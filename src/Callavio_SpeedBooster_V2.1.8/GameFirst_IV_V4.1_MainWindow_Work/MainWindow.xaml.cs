@@ -825,6 +825,9 @@ namespace GameFirst_IV_4
                                 case "2":
                                     ((System.Windows.Controls.ComboBox)item).SelectedItem = ((System.Windows.Controls.ComboBox)item).Items[1];
                                     break;
+                                case "3":
+                                    ((System.Windows.Controls.ComboBox)item).SelectedItem = ((System.Windows.Controls.ComboBox)item).Items[2];
+                                    break;
                                 case "4":
                                     ((System.Windows.Controls.ComboBox)item).SelectedItem = ((System.Windows.Controls.ComboBox)item).Items[3];
                                     break;
