@@ -670,7 +670,16 @@ namespace GameFirst_IV_4
                                 {
                                     if (((System.Windows.Controls.Slider)sender).Name == "slider_u")
                                     {
-                                        if (((System.Windows.Controls.Slider)sender).Value < ((System.Windows.Controls.Slider)sender).Maximum)
+                                        //back at the maximum: a program that has a limit gets it raised to the maximum
+                                        bool limited = false;
+                                        for (int k = 0; k < speedcontrollist.Count; k++)
+                                        {
+                                            if (speedcontrollist[k].Length > 2 && speedcontrollist[k][2] == ((System.Windows.Controls.Slider)sender).Tag.ToString())
+                                            {
+                                                limited = true;
+                                            }
+                                        }
+                                        if (((System.Windows.Controls.Slider)sender).Value < ((System.Windows.Controls.Slider)sender).Maximum || limited)
                                         {
                                             processListFlag.WaitOne();
                                             try

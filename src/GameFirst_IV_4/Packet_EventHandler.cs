@@ -482,6 +482,7 @@ namespace GameFirst_IV_4
 									{
 										try
 										{
+											sendMessageFlag.WaitOne();
 											if (TCP_SendMessage.Count > 0)
 											{
 												bool isgo = false;
@@ -509,6 +510,7 @@ namespace GameFirst_IV_4
 												string[] go_td = { System.DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss"), "SEND", id.ToString(), idlist[go][1], databuffer.Length.ToString(), "TCP" };
 												TCP_SendMessage.Add(go_td);
 											}
+											sendMessageFlag.ReleaseMutex();
 											break;
 										}
 										catch (Exception ex)
@@ -625,6 +627,7 @@ namespace GameFirst_IV_4
 									{
 										try
 										{
+											sendMessageFlag.WaitOne();
 											if (TCP_SendMessage.Count > 0)
 											{
 												bool isgo = false;
@@ -652,6 +655,7 @@ namespace GameFirst_IV_4
 												string[] go_td = { System.DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss"), "SEND", id.ToString(), idlist[go][1], databuffer.Length.ToString(), "TCP" };
 												TCP_SendMessage.Add(go_td);
 											}
+											sendMessageFlag.ReleaseMutex();
 											break;
 										}
 										catch (Exception ex)
@@ -767,6 +771,7 @@ namespace GameFirst_IV_4
 									{
 										try
 										{
+											sendMessageFlag.WaitOne();
 											if (TCP_SendMessage.Count > 0)
 											{
 												bool isgo = false;
@@ -794,6 +799,7 @@ namespace GameFirst_IV_4
 												string[] go_td = { System.DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss"), "SEND", id.ToString(), idlist[go][1], databuffer.Length.ToString(), "TCP" };
 												TCP_SendMessage.Add(go_td);
 											}
+											sendMessageFlag.ReleaseMutex();
 											break;
 										}
 										catch (Exception ex)
@@ -910,6 +916,7 @@ namespace GameFirst_IV_4
 									{
 										try
 										{
+											sendMessageFlag.WaitOne();
 											if (TCP_SendMessage.Count > 0)
 											{
 												bool isgo = false;
@@ -937,6 +944,7 @@ namespace GameFirst_IV_4
 												string[] go_td = { System.DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss"), "SEND", id.ToString(), idlist[go][1], databuffer.Length.ToString(), "TCP" };
 												TCP_SendMessage.Add(go_td);
 											}
+											sendMessageFlag.ReleaseMutex();
 											break;
 										}
 										catch (Exception ex)
@@ -1034,7 +1042,7 @@ namespace GameFirst_IV_4
 			{
 				#region TCPMessage
 				transMessageFlag.WaitOne();
-				bool date1 = TCP_TransMessage.Count > 0;
+				bool date1 = TCP_TransMessage.Count > 0 || TCP_SendMessage.Count > 0;
 				if (date1)
 				{
 					List<string> td = new List<string>();
@@ -1199,21 +1207,27 @@ namespace GameFirst_IV_4
 							if (data.Length > 0)
 							{
 								eh_speedcontroldown_flag.WaitOne();
-								speedcontroldown.Clear();
-								for (int go = 0; go < data.Length; go++)
+								try
 								{
-									if (data[go] != "")
+									speedcontroldown.Clear();
+									for (int go = 0; go < data.Length; go++)
 									{
-										string[] go_td = Regex.Replace(data[go], @"\r", String.Empty).Split(';');
-										if (go_td.Length > 1)
+										if (data[go] != "")
 										{
-											double gnum = Convert.ToDouble(go_td[1]);
-											go_td[1] = gnum.ToString();
-											speedcontroldown.Add(go_td);
+											string[] go_td = Regex.Replace(data[go], @"\r", String.Empty).Split(';');
+											if (go_td.Length > 1)
+											{
+												double gnum = Convert.ToDouble(go_td[1]);
+												go_td[1] = gnum.ToString();
+												speedcontroldown.Add(go_td);
+											}
 										}
 									}
 								}
-								eh_speedcontroldown_flag.ReleaseMutex();
+								finally
+								{
+									eh_speedcontroldown_flag.ReleaseMutex();
+								}
 							}
 							break;
 						}
@@ -1226,7 +1240,7 @@ namespace GameFirst_IV_4
 						{
 							System.Windows.MessageBox.Show("[2016]" + this.GetType().ToString() + System.Environment.NewLine + ex.Message);
 							Thread.Sleep(1);
-							continue;
+							break;
 						}
 					}
 				}
@@ -1243,21 +1257,27 @@ namespace GameFirst_IV_4
 							if (data.Length > 0)
 							{
 								eh_speedcontrolup_flag.WaitOne();
-								speedcontrolup.Clear();
-								for (int go = 0; go < data.Length; go++)
+								try
 								{
-									if (data[go] != "")
+									speedcontrolup.Clear();
+									for (int go = 0; go < data.Length; go++)
 									{
-										string[] go_td = Regex.Replace(data[go], @"\r", String.Empty).Split(';');
-										if (go_td.Length > 1)
+										if (data[go] != "")
 										{
-											double gnum = Convert.ToDouble(go_td[1]);
-											go_td[1] = gnum.ToString();
-											speedcontrolup.Add(go_td);
+											string[] go_td = Regex.Replace(data[go], @"\r", String.Empty).Split(';');
+											if (go_td.Length > 1)
+											{
+												double gnum = Convert.ToDouble(go_td[1]);
+												go_td[1] = gnum.ToString();
+												speedcontrolup.Add(go_td);
+											}
 										}
 									}
 								}
-								eh_speedcontrolup_flag.ReleaseMutex();
+								finally
+								{
+									eh_speedcontrolup_flag.ReleaseMutex();
+								}
 							}
 							break;
 						}
@@ -1270,7 +1290,7 @@ namespace GameFirst_IV_4
 						{
 							System.Windows.MessageBox.Show("[2052]" + this.GetType().ToString() + System.Environment.NewLine + ex.Message);
 							Thread.Sleep(1);
-							continue;
+							break;
 						}
 					}
 				}
@@ -1328,11 +1348,16 @@ namespace GameFirst_IV_4
 				}
 				#endregion
 				#region blockList
+				MainWindow.blocklistReadSession.WaitOne();
 				try
 				{
 					blocklist = MainWindow.NFblocklist.ToList();
 				}
 				catch { }
+				finally
+				{
+					MainWindow.blocklistReadSession.ReleaseMutex();
+				}
 				#endregion
 				#region teamingList
 				if (File.Exists(this.user_app_data_dir + "\\database\\teaming_list.log"))
@@ -1717,7 +1742,7 @@ namespace GameFirst_IV_4
 						if (teamingIPList[go][0].ToString() == ip)
 						{
 							isused = true;
-							teamingIPList[go][1] = 0;
+							teamingIPList[go][2] = 0;
 							break;
 						}
 					}
@@ -1761,12 +1786,20 @@ namespace GameFirst_IV_4
 			}
 			else if (mode == "Disconnect" && isused == true && ip != null && ip2 != null)
 			{
-				for (int go = 0; go < teamingIPList.Count; go++)
+				teamingIPFlag.WaitOne();
+				try
 				{
-					if (teamingIPList[go][0].ToString() == ip)
+					for (int go = 0; go < teamingIPList.Count; go++)
 					{
-						teamingIPList[go][3] = true;
+						if (teamingIPList[go][0].ToString() == ip)
+						{
+							teamingIPList[go][3] = true;
+						}
 					}
+				}
+				finally
+				{
+					teamingIPFlag.ReleaseMutex();
 				}
 				Process proc = new Process();
 				proc.StartInfo.FileName = "route";
@@ -1786,6 +1819,7 @@ namespace GameFirst_IV_4
 		{
 			while (true)
 			{
+				teamingIPFlag.WaitOne();
 				try
 				{
 					for (int go = 0; go < teamingIPList.Count; go++)
@@ -1802,12 +1836,17 @@ namespace GameFirst_IV_4
 						{
 							TeamingControl("Disconnect", teamingIPList[go][0].ToString(), teamingIPList[go][1].ToString(), "", null);
 							teamingIPList.Remove(teamingIPList[go]);
+							go--;
 						}
 
 					}
 				}
 				catch (Exception ex)
 				{
+				}
+				finally
+				{
+					teamingIPFlag.ReleaseMutex();
 				}
 				Thread.Sleep(1000);
 				timer++;
@@ -2354,7 +2393,7 @@ namespace GameFirst_IV_4
 				{
 					try
 					{
-						if (speedcontroldown[g].Length > 1)
+						if (speedcontroldown[g].Length > 2)
 							if (speedcontroldown[g][2] == p)
 							{
 								trbyte_flag.WaitOne();
@@ -2391,7 +2430,16 @@ namespace GameFirst_IV_4
 				}
 				else
 				{
-					return false;
+					//over this second's budget: hold the data until speedcontrol resets the count, then post it
+					while (ana > downileft)
+					{
+						Thread.Sleep(1);
+						trbyte_flag.WaitOne();
+						ana = trbyte;
+						trbyte_flag.ReleaseMutex();
+					}
+					tcpReceiveout(id, mbuf);
+					return true;
 				}
 			}
 			return true;
@@ -2579,6 +2627,7 @@ namespace GameFirst_IV_4
 												{
 													try
 													{
+														sendMessageFlag.WaitOne();
 														if (TCP_SendMessage.Count > 0)
 														{
 															bool isgo = false;
@@ -2606,6 +2655,7 @@ namespace GameFirst_IV_4
 															string[] go_td = { System.DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss"), "SEND", id.ToString(), idlist[go][1], len.ToString(), "TCP" };
 															TCP_SendMessage.Add(go_td);
 														}
+														sendMessageFlag.ReleaseMutex();
 														break;
 													}
 													catch (Exception ex)
@@ -2698,7 +2748,7 @@ namespace GameFirst_IV_4
 				{
 					try
 					{
-						if (speedcontrolup[g].Length > 1)
+						if (speedcontrolup[g].Length > 2)
 							if (speedcontrolup[g][2] == p)
 							{
 								sendbyte_flag.WaitOne();
@@ -2733,7 +2783,16 @@ namespace GameFirst_IV_4
 				}
 				else if (isnumber == true && tata > upileft)
 				{
-					return false;
+					//over this second's budget: hold the data until speedcontrol resets the count, then post it
+					while (tata > upileft)
+					{
+						Thread.Sleep(1);
+						sendbyte_flag.WaitOne();
+						tata = sendbyte;
+						sendbyte_flag.ReleaseMutex();
+					}
+					tcpSendout(id, mbuf);
+					return true;
 				}
 			}
 			return true;

@@ -153,6 +153,7 @@ namespace GameFirst_IV_4
                             string[] tmpSplit = Regex.Replace(tmpStringArray[j], @"\r", string.Empty).Split(';');
                             if (Regex.Replace(tmpStringArray[j], @"\r", string.Empty) != ""
                                 && tmpStringArray[j] != ""
+                                && tmpSplit.Length > 1
                                 && Regex.Replace(tmpSplit[1], @"TYPE=", string.Empty) == "RECEIVE")
                             {
                                 string[] tmpArray = Regex.Replace(tmpStringArray[j], @"\r", string.Empty).Split(';');
@@ -422,19 +423,25 @@ namespace GameFirst_IV_4
                                             }
                                         }
                                         totalTranListFlag.WaitOne();
-                                        for (int k = 0; k < totalTranList.Count; k++)
+                                        try
                                         {
-                                            string[] removeExeName = Regex.Replace(tmpDataArray[3], @"PROCESSNAME=", string.Empty).Split('\\');
-                                            string lastProgramExeName = removeExeName[removeExeName.Length - 1];
-                                            if (totalTranList[k][0] == lastProgramExeName)
+                                            for (int k = 0; k < totalTranList.Count; k++)
                                             {
-                                                int appSendDataLength = Convert.ToInt32(Regex.Replace(tmpDataArray[4], @"LEN=", string.Empty));
-                                                int totalSendData = Convert.ToInt32(totalTranList[k][1]) + appSendDataLength;
-                                                totalTranList[k][1] = totalSendData.ToString();
-                                                break;
+                                                string[] removeExeName = Regex.Replace(tmpDataArray[3], @"PROCESSNAME=", string.Empty).Split('\\');
+                                                string lastProgramExeName = removeExeName[removeExeName.Length - 1];
+                                                if (totalTranList[k][0] == lastProgramExeName)
+                                                {
+                                                    int appSendDataLength = Convert.ToInt32(Regex.Replace(tmpDataArray[4], @"LEN=", string.Empty));
+                                                    int totalSendData = Convert.ToInt32(totalTranList[k][1]) + appSendDataLength;
+                                                    totalTranList[k][1] = totalSendData.ToString();
+                                                    break;
+                                                }
                                             }
                                         }
-                                        totalTranListFlag.ReleaseMutex();
+                                        finally
+                                        {
+                                            totalTranListFlag.ReleaseMutex();
+                                        }
                                         break;
                                     case "RECEIVE":
                                         for (int k = 0; k < appReceiveData.Count; k++)
@@ -450,19 +457,25 @@ namespace GameFirst_IV_4
                                             }
                                         }
                                         totalTranListFlag.WaitOne();
-                                        for (int k = 0; k < totalTranList.Count; k++)
+                                        try
                                         {
-                                            string[] removeExeName = Regex.Replace(tmpDataArray[3], @"PROCESSNAME=", string.Empty).Split('\\');
-                                            string lastProgramExeName = removeExeName[removeExeName.Length - 1];
-                                            if (totalTranList[k][0] == lastProgramExeName)
+                                            for (int k = 0; k < totalTranList.Count; k++)
                                             {
-                                                int appRecDataLength = Convert.ToInt32(Regex.Replace(tmpDataArray[4], @"LEN=", string.Empty));
-                                                int totalRecData = Convert.ToInt32(totalTranList[k][1]) + appRecDataLength;
-                                                totalTranList[k][1] = totalRecData.ToString();
-                                                break;
+                                                string[] removeExeName = Regex.Replace(tmpDataArray[3], @"PROCESSNAME=", string.Empty).Split('\\');
+                                                string lastProgramExeName = removeExeName[removeExeName.Length - 1];
+                                                if (totalTranList[k][0] == lastProgramExeName)
+                                                {
+                                                    int appRecDataLength = Convert.ToInt32(Regex.Replace(tmpDataArray[4], @"LEN=", string.Empty));
+                                                    int totalRecData = Convert.ToInt32(totalTranList[k][1]) + appRecDataLength;
+                                                    totalTranList[k][1] = totalRecData.ToString();
+                                                    break;
+                                                }
                                             }
                                         }
-                                        totalTranListFlag.ReleaseMutex();
+                                        finally
+                                        {
+                                            totalTranListFlag.ReleaseMutex();
+                                        }
                                         break;
                                 }
                             }
@@ -654,6 +667,7 @@ namespace GameFirst_IV_4
                         speedcontroldown.Clear();
                         StreamReader SpeedData = new StreamReader(AppDataFolder + "\\database\\setspeed_list_down.log");
                         string[] tmpSpeedArrayData = SpeedData.ReadToEnd().Split('\n');
+                        SpeedData.Close();
                         for (int j = 0; j < tmpSpeedArrayData.Length; j++)
                         {
                             if (tmpSpeedArrayData[j] != "")
@@ -667,7 +681,6 @@ namespace GameFirst_IV_4
                                 }
                             }
                         }
-                        SpeedData.Close();
                         break;
                     }
                     catch (IOException)
@@ -679,7 +692,7 @@ namespace GameFirst_IV_4
                     {
                         MessageBox.Show("[7103]" + GetType() + Environment.NewLine + e.Message);
                         Thread.Sleep(1);
-                        continue;
+                        break;
                     }
                     finally
                     {
@@ -698,6 +711,7 @@ namespace GameFirst_IV_4
                         speedcontrolup.Clear();
                         StreamReader SpeedData = new StreamReader(AppDataFolder + "\\database\\setspeed_list_up.log");
                         string[] tmpSpeedArrayData = SpeedData.ReadToEnd().Split('\n');
+                        SpeedData.Close();
                         for (int j = 0; j < tmpSpeedArrayData.Length; j++)
                         {
                             if (tmpSpeedArrayData[j] != "")
@@ -711,7 +725,6 @@ namespace GameFirst_IV_4
                                 }
                             }
                         }
-                        SpeedData.Close();
                         break;
                     }
                     catch (IOException)
@@ -723,7 +736,7 @@ namespace GameFirst_IV_4
                     {
                         MessageBox.Show("[7145]" + GetType() + Environment.NewLine + e.Message);
                         Thread.Sleep(1);
-                        continue;
+                        break;
                     }
                     finally
                     {
@@ -849,6 +862,10 @@ namespace GameFirst_IV_4
                         tryCount++;
                         DirectoryInfo tmpExeFolder = new DirectoryInfo(user_app_data_dir + "\\database\\tmp");
                         hasError = false;
+                        if (!tmpExeFolder.Exists)
+                        {
+                            break;
+                        }
                         foreach (System.IO.FileInfo tmpFile in tmpExeFolder.GetFiles())
                         {
                             try

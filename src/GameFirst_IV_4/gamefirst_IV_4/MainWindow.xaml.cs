@@ -1032,7 +1032,7 @@ namespace GameFirst_IV_4
                             }
 
                         }
-                        else
+                        else if (p.Length > 1)
                         {
                             for (int j = 1; j < SessionData.Count; j++)
                             {

@@ -50,7 +50,16 @@ namespace GameFirst_IV_4
                         {
                             if (SettingRow.Children[j] is TextBox && ((TextBox)SettingRow.Children[j]).Name == "setMaxDSpeed" && ((System.Windows.Controls.Slider)sender).Name == "slider_d")
                             {
-                                if (((System.Windows.Controls.Slider)sender).Value < ((System.Windows.Controls.Slider)sender).Maximum)
+                                //back at the maximum: a program that has a limit gets it raised to the maximum
+                                bool limited = false;
+                                for (int k = 0; k < speedcontrollist_down.Count; k++)
+                                {
+                                    if (speedcontrollist_down[k].Length > 2 && speedcontrollist_down[k][2] == ((System.Windows.Controls.Slider)sender).Tag.ToString())
+                                    {
+                                        limited = true;
+                                    }
+                                }
+                                if (((System.Windows.Controls.Slider)sender).Value < ((System.Windows.Controls.Slider)sender).Maximum || limited)
                                 {
                                     processListFlag.WaitOne();
                                     try
@@ -177,14 +186,15 @@ namespace GameFirst_IV_4
 
                 while (true)
                 {
+                    System.IO.StreamWriter _wFlowSpeedLimitList = null;
                     try
                     {
-                        System.IO.StreamWriter _wFlowSpeedLimitList = new System.IO.StreamWriter(user_app_data_dir + "\\database\\setspeed_list_up.log", false);
+                        _wFlowSpeedLimitList = new System.IO.StreamWriter(user_app_data_dir + "\\database\\setspeed_list_up.log", false);
                         if (_wFlowSpeedLimitList != null)
                         {
                             for (int i = 0; i < speedcontrollist.Count; i++)
                             {
-                                if (speedcontrollist[i].Length > 1)
+                                if (speedcontrollist[i].Length > 2)
                                 {
                                     _wFlowSpeedLimitList.WriteLine(speedcontrollist[i][0] + ";" + speedcontrollist[i][1] +";"+ speedcontrollist[i][2]);
                                 }
@@ -198,7 +208,14 @@ namespace GameFirst_IV_4
                             break;
                         }
                     }
-                    catch (System.Exception err) { System.Windows.MessageBox.Show("[8481]" + this.GetType().ToString() + Environment.NewLine + err.Message); }
+                    catch (System.Exception err) { System.Windows.MessageBox.Show("[8481]" + this.GetType().ToString() + Environment.NewLine + err.Message); break; }
+                    finally
+                    {
+                        if (_wFlowSpeedLimitList != null)
+                        {
+                            _wFlowSpeedLimitList.Close();
+                        }
+                    }
                 }
             }
             //for down
@@ -290,14 +307,15 @@ namespace GameFirst_IV_4
 
                 while (true)
                 {
+                    System.IO.StreamWriter _wFlowSpeedLimitList = null;
                     try
                     {
-                        System.IO.StreamWriter _wFlowSpeedLimitList = new System.IO.StreamWriter(user_app_data_dir + "\\database\\setspeed_list_down.log", false);
+                        _wFlowSpeedLimitList = new System.IO.StreamWriter(user_app_data_dir + "\\database\\setspeed_list_down.log", false);
                         if (_wFlowSpeedLimitList != null)
                         {
                             for (int i = 0; i < speedcontrollist_down.Count; i++)
                             {
-                                if (speedcontrollist_down[i].Length > 1)
+                                if (speedcontrollist_down[i].Length > 2)
                                 {
                                     _wFlowSpeedLimitList.WriteLine(speedcontrollist_down[i][0] + ";" + speedcontrollist_down[i][1] + ";"+ speedcontrollist_down[i][2]);
                                 }
@@ -311,7 +329,14 @@ namespace GameFirst_IV_4
                             break;
                         }
                     }
-                    catch (System.Exception err) { System.Windows.MessageBox.Show("[8604]" + this.GetType().ToString() + Environment.NewLine + err.Message); }
+                    catch (System.Exception err) { System.Windows.MessageBox.Show("[8604]" + this.GetType().ToString() + Environment.NewLine + err.Message); break; }
+                    finally
+                    {
+                        if (_wFlowSpeedLimitList != null)
+                        {
+                            _wFlowSpeedLimitList.Close();
+                        }
+                    }
                 }
             }
         }        
@@ -433,6 +458,19 @@ namespace GameFirst_IV_4
                         }
                         else
                         {
+                            //opening truncated the file: put the saved teaming lines back
+                            teamingdataFlag.WaitOne();
+                            try
+                            {
+                                for (int j = 0; j < teamingData.Count; j++)
+                                {
+                                    wteamingqosList.WriteLine(string.Join(";", teamingData[j]));
+                                }
+                            }
+                            finally
+                            {
+                                teamingdataFlag.ReleaseMutex();
+                            }
                             wteamingqosList.Close();
                         }
                         if (wUserteamingqosList == null)
@@ -447,31 +485,39 @@ namespace GameFirst_IV_4
                     if (!err)
                     {
                         bool find = false;
-                        if (teamingData.Count > 0)
+                        teamingdataFlag.WaitOne();
+                        try
                         {
-                            for (int j = 0; j < teamingData.Count; j++)
+                            if (teamingData.Count > 0)
                             {
-                                teamingData2.Add(teamingData[j]);
-                            }
-
-                            for (int j = 0; j < teamingData2.Count; j++)
-                            {
-                                if (teamingData2[j][0] == netname2)
+                                for (int j = 0; j < teamingData.Count; j++)
                                 {
-                                    find = true;
-                                    teamingData2[j][1] = macaddr;
-                                    teamingData2[j][2] = cutMac;
-                                    break;
+                                    teamingData2.Add(teamingData[j]);
+                                }
+
+                                for (int j = 0; j < teamingData2.Count; j++)
+                                {
+                                    if (teamingData2[j][0] == netname2)
+                                    {
+                                        find = true;
+                                        teamingData2[j][1] = macaddr;
+                                        teamingData2[j][2] = cutMac;
+                                        break;
+                                    }
+                                }
+                                if (find == false)
+                                {
+                                    teamingData2.Add(new string[] { netname2, macaddr, cutMac });
                                 }
                             }
-                            if (find == false)
+                            else
                             {
                                 teamingData2.Add(new string[] { netname2, macaddr, cutMac });
                             }
                         }
-                        else
+                        finally
                         {
-                            teamingData2.Add(new string[] { netname2, macaddr, cutMac });
+                            teamingdataFlag.ReleaseMutex();
                         }
 
                         for (int j = 0; j < teamingData2.Count; j++)
@@ -806,8 +852,16 @@ namespace GameFirst_IV_4
                 }
                 if (blockList.Count > 0)
                 {
-                    NFblocklist.Clear();
-                    NFblocklist = blockList.ToList();
+                    blocklistReadSession.WaitOne();
+                    try
+                    {
+                        NFblocklist.Clear();
+                        NFblocklist = blockList.ToList();
+                    }
+                    finally
+                    {
+                        blocklistReadSession.ReleaseMutex();
+                    }
                 }
                 else
                 {
