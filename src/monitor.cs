@@ -140,7 +140,7 @@ namespace GameFirst_IV_4 {
 							}
 							List<double> pnameReceive = new List<double>();
 							List<double> appTimereceive = new List<double>();
-							for( int j = pnameLog.Length; j > 1; j-- ) {
+							for( int j = pnameLog.Length; j > 0; j-- ) {
 								double receive = 0;
 								if( pnameLog[j - 1] != null && ( pnameLog[j - 1].Split( ';' ).Count() > 1 ) ) { receive = ( Convert.ToDouble( pnameLog[j - 1].Split( ';' )[1] ) / 1024 ) * 8; }
 
@@ -266,7 +266,7 @@ namespace GameFirst_IV_4 {
 							}
 							List<double> pnameSend = new List<double>();
 							List<double> appTimesend = new List<double>();
-							for( int j = pnameLog.Length; j > 1; j-- ) {
+							for( int j = pnameLog.Length; j > 0; j-- ) {
 								double send = 0;
 								if( pnameLog[j - 1] != null && ( pnameLog[j - 1].Split( ';' ).Count() > 1 ) ) { send = ( Convert.ToDouble( pnameLog[j - 1].Split( ';' )[1] ) / 1024 ) * 8; }
 
@@ -290,7 +290,7 @@ namespace GameFirst_IV_4 {
 					monitorChartListFlag.ReleaseMutex();
 				}
 			}
-			this.Dispatcher.BeginInvoke( new uicontrol( addData ) );
+			this.Dispatcher.Invoke( new uicontrol( addData ) );
 		}
 
 		private void addData() {

@@ -30,7 +30,7 @@ namespace GameFirst_IV_4
 
                     #region network_fung
                     Grid network_fung = new Grid();
-                    network_fung.Background = new SolidColorBrush((Color)ColorConverter.ConvertFromString(colors[i]));
+                    network_fung.Background = new SolidColorBrush((Color)ColorConverter.ConvertFromString(colors[Math.Min(i, colors.Length - 1)]));
                     network_fung.Width = 13;
                     network_fung.Height = 13;
                     network_fung.HorizontalAlignment = System.Windows.HorizontalAlignment.Left;

@@ -502,7 +502,7 @@ namespace GameFirst_IV_4 {
                     List<double> landatalist = new List<double>();
                     List<double> timepoint = new List<double>();
                     if (tempfilelastlog.Length > 1) {
-                      for (int j = tempfilelastlog.Length; j > 1; j--) {
+                      for (int j = tempfilelastlog.Length; j > 0; j--) {
                         double srchitsu_old = 0;
 
                         if (tempfilelastlog[j - 1] != null && tempfilelastlog[j - 1].Split(';').Count() > 1) {
@@ -638,7 +638,7 @@ namespace GameFirst_IV_4 {
 
                   List<double> landatalist = new List<double>();
                   List<double> timepoint = new List<double>();
-                  for (int j = tempfilelastlog.Length; j > 1; j--) {
+                  for (int j = tempfilelastlog.Length; j > 0; j--) {
                     double srchitsu_old = 0;
 
                     if (tempfilelastlog[j - 1] != null && tempfilelastlog[j - 1].Split(';').Count() > 1) {
@@ -674,7 +674,7 @@ namespace GameFirst_IV_4 {
       }
       
       if (!flag) {
-        Dispatcher.BeginInvoke(new uicontrol(addLanData));
+        Dispatcher.Invoke(new uicontrol(addLanData));
       }
 
     }

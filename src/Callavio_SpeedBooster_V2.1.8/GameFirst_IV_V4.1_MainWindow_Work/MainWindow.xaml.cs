@@ -237,7 +237,16 @@ namespace GameFirst_IV_4
 
                                 ((Grid)lan_Monitor_list.Children[i]).Tag = tmpArray;
 
+                                //free the row's colour for the next card
+                                for (int j = 0; j < lancolorArray.Count; j++)
+                                {
+                                    if (lancolorArray[j][3] == tmpArray[2])
+                                    {
+                                        lancolorArray[j][2] = "false";
+                                    }
+                                }
                                 lan_Monitor_list.Children.Remove(lan_Monitor_list.Children[i]);
+                                i--;
                             }
                         }
                     }
@@ -289,6 +298,14 @@ namespace GameFirst_IV_4
                                     {
                                         getGridTAG[2] = lancolorArray[a][3];
                                         break;
+                                    }
+                                }
+                                //the chart list holds a copy of the tag: give it the new colour too
+                                for (int a = 0; a < LanmonitorChartList.Count; a++)
+                                {
+                                    if (LanmonitorChartList[a][0].ToString() == getGridTAG[0])
+                                    {
+                                        LanmonitorChartList[a][2] = getGridTAG[2];
                                     }
                                 }
 
@@ -382,7 +399,19 @@ namespace GameFirst_IV_4
                 tmp[1] = "1";
                 object[] chartList = new object[] { tmp[0], tmp[1], tmp[2] };
                 LanmonitorFlag.WaitOne();
-                LanmonitorChartList.Add(chartList);
+                bool exist = false;
+                for (int i = 0; i < LanmonitorChartList.Count; i++)
+                {
+                    if (LanmonitorChartList[i][0].ToString() == tmp[0])
+                    {
+                        LanmonitorChartList[i][1] = "1";
+                        exist = true;
+                    }
+                }
+                if (!exist)
+                {
+                    LanmonitorChartList.Add(chartList);
+                }
                 LanmonitorFlag.ReleaseMutex();
                 mygrid.Tag = tmp;
             }

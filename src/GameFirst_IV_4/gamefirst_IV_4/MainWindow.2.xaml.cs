@@ -137,6 +137,10 @@ namespace GameFirst_IV_4
                                 wifidata_5 += wifidata_temp;
                                 wifidata_temp = null;
                             }
+                            else
+                            {
+                                wifidata_temp = null;
+                            }
                         }
                         isssid = false;
                         ischannel = false;
@@ -543,6 +547,7 @@ namespace GameFirst_IV_4
                     }
                     string ipv4 = null;
                     string ipv6 = null;
+                    string submentMask = null;
                     try
                     {
                         foreach (UnicastIPAddressInformation ip in networkInterface.GetIPProperties().UnicastAddresses)
@@ -550,6 +555,7 @@ namespace GameFirst_IV_4
                             if (ip.Address.AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork)
                             {
                                 ipv4 = ip.Address.ToString();
+                                submentMask = ip.IPv4Mask.ToString();
                             }
 
                             if (ip.Address.AddressFamily == System.Net.Sockets.AddressFamily.InterNetworkV6)
@@ -561,17 +567,6 @@ namespace GameFirst_IV_4
                     catch (Exception ex)
                     {
                         MessageBox.Show("[16612]: " + ex.Message);
-                    }
-
-                    string submentMask = null;
-
-                    if (properties.UnicastAddresses.Count > 1)
-                    {
-                        submentMask = properties.UnicastAddresses[1].IPv4Mask.ToString();
-                    }
-                    else
-                    {
-                        submentMask = properties.UnicastAddresses[0].IPv4Mask.ToString();
                     }
 
                     string gateway = System.String.Empty;

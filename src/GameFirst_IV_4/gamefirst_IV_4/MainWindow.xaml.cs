@@ -932,6 +932,7 @@ namespace GameFirst_IV_4
                                 if (!duplication)
                                 {
                                     LanColorList.Remove(LanColorList[i]);
+                                    i--;
                                 }
                             }
                         }

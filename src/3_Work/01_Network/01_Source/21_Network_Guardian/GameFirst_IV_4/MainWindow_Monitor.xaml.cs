@@ -50,23 +50,6 @@ namespace GameFirst_IV_4
                 newlist_bg.ImageSource = newlist_Image.Source;
                 newlist.Tag = tag;
                 newlist.Background = newlist_bg;
-
-                // 判斷monitorChartList不存在此程式則新增
-                bool flag = false;
-                monitorChartListFlag.WaitOne();
-                for (int i = 0; i < monitorChartList.Count; i++)
-                {
-                    if (tag[0] == (string)monitorChartList[i][0])
-                    {
-                        flag = true;
-                        break;
-                    }
-                }
-                if (flag == false)
-                {
-                    monitorChartList.Add(tag);
-                }
-                monitorChartListFlag.ReleaseMutex();
             }
 
             // 绑定新对象的事件
@@ -127,6 +110,25 @@ namespace GameFirst_IV_4
                     // 都被使用過了，就拿最後一個當作顏色
                     colorImage.Source = new BitmapImage(new Uri(colorArray[colorArray.Count - 1][1], UriKind.RelativeOrAbsolute));
                     tag[2] = colorArray[colorArray.Count - 1][3];
+                }
+                if (appselectall == true)
+                {
+                    // 判斷monitorChartList不存在此程式則新增
+                    bool flag = false;
+                    monitorChartListFlag.WaitOne();
+                    for (int i = 0; i < monitorChartList.Count; i++)
+                    {
+                        if (tag[0] == (string)monitorChartList[i][0])
+                        {
+                            flag = true;
+                            break;
+                        }
+                    }
+                    if (flag == false)
+                    {
+                        monitorChartList.Add(tag);
+                    }
+                    monitorChartListFlag.ReleaseMutex();
                 }
                 //預處理顏色
                 colorImage.Name = "colorbox";
@@ -332,6 +334,16 @@ namespace GameFirst_IV_4
                                     }
                                     ((Image)tmp.Children[j]).Source = ((Image)sender).Source;
                                     ((Grid)app_Monitor_list.Children[i]).Tag = tag;
+                                    //the chart list holds a copy of the tag: give it the new colour too
+                                    monitorChartListFlag.WaitOne();
+                                    for (int k = 0; k < monitorChartList.Count; k++)
+                                    {
+                                        if (monitorChartList[k][0].ToString() == tag[0])
+                                        {
+                                            monitorChartList[k][2] = tag[2];
+                                        }
+                                    }
+                                    monitorChartListFlag.ReleaseMutex();
                                 }
                             }
                         }
@@ -508,11 +520,23 @@ namespace GameFirst_IV_4
             else
             {
                 tag[1] = "1";
+                bool exist = false;
+                for (int i = 0; i < monitorChartList.Count; i++)
+                {
+                    if (monitorChartList[i][0].ToString() == tag[0])
+                    {
+                        monitorChartList[i][1] = "1";
+                        exist = true;
+                    }
+                }
                 object[] temp = new object[3];
                 temp[0] = tag[0];
                 temp[1] = tag[1];
                 temp[2] = tag[2];
-                monitorChartList.Add(temp);
+                if (!exist)
+                {
+                    monitorChartList.Add(temp);
+                }
                 tmpsender.Tag = tag;
             }
             monitorChartListFlag.ReleaseMutex();
