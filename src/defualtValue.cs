@@ -62,22 +62,30 @@ namespace GameFirst_IV_4
         public static void insertData(List<String[]> data, String table, SqliteConnection conn)
         {
             SqliteTransaction transaction = conn.BeginTransaction();
-            SqliteCommand insert = conn.CreateCommand();
-            insert.Transaction = transaction;
-            insert.CommandText = "INSERT INTO " + table + " (name, priority) VALUES ($name, $priority)";
-            SqliteParameter name = insert.Parameters.Add("$name", SqliteType.Text);
-            SqliteParameter priority = insert.Parameters.Add("$priority", SqliteType.Text);
-            for (int i = 0; i < data.Count; i++)
+            try
             {
-                if (data[i].Length > 1)
+                SqliteCommand insert = conn.CreateCommand();
+                insert.Transaction = transaction;
+                insert.CommandText = "INSERT INTO " + table + " (name, priority) VALUES ($name, $priority)";
+                SqliteParameter name = insert.Parameters.Add("$name", SqliteType.Text);
+                SqliteParameter priority = insert.Parameters.Add("$priority", SqliteType.Text);
+                for (int i = 0; i < data.Count; i++)
                 {
-                    name.Value = data[i][0];
-                    priority.Value = data[i][1];
-                    insert.ExecuteNonQuery();
+                    if (data[i].Length > 1)
+                    {
+                        name.Value = data[i][0];
+                        priority.Value = data[i][1];
+                        insert.ExecuteNonQuery();
+                    }
                 }
+                transaction.Commit();
             }
-            transaction.Commit();
-            conn.Close();
+            finally
+            {
+                //an insert that throws leaves the transaction open: disposing it rolls it back
+                transaction.Dispose();
+                conn.Close();
+            }
         }
 
         //"name;priority" in the order stored

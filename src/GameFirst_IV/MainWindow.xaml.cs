@@ -269,7 +269,11 @@ namespace GameFirst_IV_4
                     {
                         MessageBox.Show("Directory not found: " + ex.Message);
                     }
-                    catch { }
+                    catch (Exception ex)
+                    {
+                        MessageBox.Show("[MainWindow]" + this.GetType().ToString() + Environment.NewLine + ex.Message);
+                        throw;
+                    }
                     if (CheckIfAdmin() != true)
                     {
                         try
@@ -557,10 +561,10 @@ namespace GameFirst_IV_4
             System.Windows.Forms.WebBrowser WebUpdata = new System.Windows.Forms.WebBrowser();
             //read nffilter log file
             WebUpdata.Navigate(System.Configuration.ConfigurationManager.AppSettings["DatabaseServer"] + "/update/getupdatevalue.php");
-            WebUpdata.Navigated += new System.Windows.Forms.WebBrowserNavigatedEventHandler(CheckUpdate_Navigated);
+            WebUpdata.DocumentCompleted += new System.Windows.Forms.WebBrowserDocumentCompletedEventHandler(CheckUpdate_Navigated);
         }
 
-        private void CheckUpdate_Navigated(object sender, System.Windows.Forms.WebBrowserNavigatedEventArgs e)
+        private void CheckUpdate_Navigated(object sender, System.Windows.Forms.WebBrowserDocumentCompletedEventArgs e)
         {
             String[] read = null;
             String dir = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
@@ -626,7 +630,7 @@ namespace GameFirst_IV_4
             else//if web have update
             {
                 //Compare time
-                if (DateTime.Compare(Convert.ToDateTime(date), Convert.ToDateTime(read[0])) > 0)//Have update 
+                if (DateTime.Compare(Convert.ToDateTime(date, System.Globalization.CultureInfo.InvariantCulture), Convert.ToDateTime(read[0], System.Globalization.CultureInfo.InvariantCulture)) > 0)//Have update 
                 {
                     DBver.Content = "DBDate：" + date;
                     try
@@ -655,16 +659,16 @@ namespace GameFirst_IV_4
                     System.Windows.Forms.WebBrowser WebDbfile = new System.Windows.Forms.WebBrowser();
 
                     WebDbauto.Navigate(System.Configuration.ConfigurationManager.AppSettings["DatabaseServer"] + "/update/getautodata.php");
-                    WebDbauto.Navigated += new System.Windows.Forms.WebBrowserNavigatedEventHandler(DbautoUpdate_Navigated);
+                    WebDbauto.DocumentCompleted += new System.Windows.Forms.WebBrowserDocumentCompletedEventHandler(DbautoUpdate_Navigated);
 
                     WebDbgame.Navigate(System.Configuration.ConfigurationManager.AppSettings["DatabaseServer"] + "/update/getgamedata.php");
-                    WebDbgame.Navigated += new System.Windows.Forms.WebBrowserNavigatedEventHandler(DbgameUpdate_Navigated);
+                    WebDbgame.DocumentCompleted += new System.Windows.Forms.WebBrowserDocumentCompletedEventHandler(DbgameUpdate_Navigated);
 
                     WebDbmedia.Navigate(System.Configuration.ConfigurationManager.AppSettings["DatabaseServer"] + "/update/getmediadata.php");
-                    WebDbmedia.Navigated += new System.Windows.Forms.WebBrowserNavigatedEventHandler(DbmediaUpdate_Navigated);
+                    WebDbmedia.DocumentCompleted += new System.Windows.Forms.WebBrowserDocumentCompletedEventHandler(DbmediaUpdate_Navigated);
 
                     WebDbfile.Navigate(System.Configuration.ConfigurationManager.AppSettings["DatabaseServer"] + "/update/getfiledata.php");
-                    WebDbfile.Navigated += new System.Windows.Forms.WebBrowserNavigatedEventHandler(DbfileUpdate_Navigated);
+                    WebDbfile.DocumentCompleted += new System.Windows.Forms.WebBrowserDocumentCompletedEventHandler(DbfileUpdate_Navigated);
                 }
                 else//not have update
                 {
@@ -690,7 +694,7 @@ namespace GameFirst_IV_4
             }
         }
 
-        void DbfileUpdate_Navigated(object sender, System.Windows.Forms.WebBrowserNavigatedEventArgs e)
+        void DbfileUpdate_Navigated(object sender, System.Windows.Forms.WebBrowserDocumentCompletedEventArgs e)
         {
             String[] read;
             read = ((System.Windows.Forms.WebBrowser)sender).DocumentText.Split(';');
@@ -704,7 +708,7 @@ namespace GameFirst_IV_4
             defualtValue.insertData(tmp, "filemode", defualtValue.dbconn());
         }
 
-        void DbmediaUpdate_Navigated(object sender, System.Windows.Forms.WebBrowserNavigatedEventArgs e)
+        void DbmediaUpdate_Navigated(object sender, System.Windows.Forms.WebBrowserDocumentCompletedEventArgs e)
         {
             String[] read;
             read = ((System.Windows.Forms.WebBrowser)sender).DocumentText.Split(';');
@@ -718,7 +722,7 @@ namespace GameFirst_IV_4
             defualtValue.insertData(tmp, "mediamode", defualtValue.dbconn());
         }
 
-        void DbgameUpdate_Navigated(object sender, System.Windows.Forms.WebBrowserNavigatedEventArgs e)
+        void DbgameUpdate_Navigated(object sender, System.Windows.Forms.WebBrowserDocumentCompletedEventArgs e)
         {
             String[] read;
             read = ((System.Windows.Forms.WebBrowser)sender).DocumentText.Split(';');

@@ -484,6 +484,7 @@ namespace GameFirst_IV_4
                 catch (Exception error)
                 {
                     MessageBox.Show("[12614]" + this.GetType().ToString() + Environment.NewLine + error.Message);
+                    return;
                 }
 
                 string[] customL = Regex.Replace(readData[1], @"\r", string.Empty).Split('=');
@@ -537,13 +538,12 @@ namespace GameFirst_IV_4
 
                 StreamReader readFile = new StreamReader(deleteFolder + "\\database\\\\languageINI.ini");
                 string[] readData = (readFile.ReadToEnd()).Split('\n');
+                readFile.Close();
                 string[] enable_code = Regex.Replace(readData[1], @"\r", string.Empty).Split('=');
                 custom_enable_code = System.Convert.ToInt32(enable_code[enable_code.Length - 1]);
 
                 string[] customEN = Regex.Replace(readData[2], @"\r", string.Empty).Split('=');
                 custom_enable = System.Convert.ToInt32(customEN[customEN.Length - 1]);
-
-                readFile.Close();
 
             }
             catch (Exception error)

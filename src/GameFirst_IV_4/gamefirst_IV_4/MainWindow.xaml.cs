@@ -28,7 +28,7 @@ namespace GameFirst_IV_4
     {
         // ################################# top menu start ################################# //
 
-        private void DbautoUpdate_Navigated(object sender, System.Windows.Forms.WebBrowserNavigatedEventArgs e)
+        private void DbautoUpdate_Navigated(object sender, System.Windows.Forms.WebBrowserDocumentCompletedEventArgs e)
         {
             //Store automode database
 
@@ -124,10 +124,22 @@ namespace GameFirst_IV_4
             var httpWebRequest = (HttpWebRequest)WebRequest.Create(System.Configuration.ConfigurationManager.AppSettings["VersionServer"] + "/update/sendInfo.php?info=" + postString);
 
             httpWebRequest.Method = "GET";
+            httpWebRequest.BeginGetResponse(new AsyncCallback(sendInfo_Completed), httpWebRequest);
 
             System.Windows.Forms.WebBrowser dbautoUpdate = new System.Windows.Forms.WebBrowser();
             dbautoUpdate.Navigate(System.Configuration.ConfigurationManager.AppSettings["VersionServer"] + "/update/getversiondata.php");
-            dbautoUpdate.Navigated += new WebBrowserNavigatedEventHandler(checkUpdate_Navigated);
+            dbautoUpdate.DocumentCompleted += new WebBrowserDocumentCompletedEventHandler(checkUpdate_Navigated);
+        }
+        private void sendInfo_Completed(IAsyncResult result)
+        {
+            //the machine info report needs no answer: close the response, or drop the error when the server can't be reached
+            try
+            {
+                ((HttpWebRequest)result.AsyncState).EndGetResponse(result).Close();
+            }
+            catch (WebException)
+            {
+            }
         }
         private string getupdateInfo()
         {
@@ -136,11 +148,14 @@ namespace GameFirst_IV_4
             string product = "";
             try
             {
-                ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT Manufacturer, Product FROM Win32_BaseBoard");
-                foreach (ManagementObject board in searcher.Get())
+                using (ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT Manufacturer, Product FROM Win32_BaseBoard"))
+                using (ManagementObjectCollection boards = searcher.Get())
                 {
-                    manufacturer = Convert.ToString(board["Manufacturer"]);
-                    product = Convert.ToString(board["Product"]);
+                    foreach (ManagementObject board in boards)
+                    {
+                        manufacturer = Convert.ToString(board["Manufacturer"]);
+                        product = Convert.ToString(board["Product"]);
+                    }
                 }
             }
             catch

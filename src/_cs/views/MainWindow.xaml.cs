@@ -8,7 +8,7 @@ namespace GameFirst_IV_4
     public partial class MainWindow : System.Windows.Window, System.Windows.Markup.IComponentConnector
     {
 
-        private void checkUpdate_Navigated(object sender, System.Windows.Forms.WebBrowserNavigatedEventArgs e)
+        private void checkUpdate_Navigated(object sender, System.Windows.Forms.WebBrowserDocumentCompletedEventArgs e)
         {
             Microsoft.VisualBasic.Devices.Computer myComputer = new Microsoft.VisualBasic.Devices.Computer();
             if (myComputer.Network.IsAvailable == true)
@@ -37,6 +37,7 @@ namespace GameFirst_IV_4
                         }
 
                         bool need_update = false;
+                        bool is_older = false;
 
                         for (int k = 0; k < compare_length; k++)
                         {
@@ -49,10 +50,19 @@ namespace GameFirst_IV_4
                             {
                                 if (Convert.ToInt32(compare_new_version[k]) < Convert.ToInt32(compare_old_version[k]))
                                 {
+                                    is_older = true;
                                     break;
                                 }
                             }
 
+                        }
+                        //same common part: a further non-zero part of the server's version is newer
+                        for (int k = compare_length; k < compare_new_version.Length; k++)
+                        {
+                            if (!is_older && Convert.ToInt32(compare_new_version[k]) > 0)
+                            {
+                                need_update = true;
+                            }
                         }
 
                         if (need_update)
@@ -102,7 +112,15 @@ namespace GameFirst_IV_4
         {
             System.Net.WebClient myWebClient = new System.Net.WebClient();
 
-            myWebClient.DownloadFile(DownLoadPath, @"file\updatefile.exe");
+            try
+            {
+                myWebClient.DownloadFile(DownLoadPath, @"file\updatefile.exe");
+            }
+            catch (Exception ex)
+            {
+                System.Windows.MessageBox.Show("[startdownload]" + this.GetType().ToString() + Environment.NewLine + ex.Message);
+                return;
+            }
 
             System.Threading.Thread t1 = new System.Threading.Thread(program_close_function);
             t1.Start();
