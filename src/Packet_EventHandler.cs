@@ -29,17 +29,17 @@ namespace GameFirst_IV_4
 		readonly Mutex send_buffer4_flag = new Mutex();
 		readonly Mutex send_buffer5_flag = new Mutex();
 
-		Queue<Object[]> TCP_receive_priotiry1Queue = new Queue<Object[]>();
-		Queue<Object[]> TCP_receive_priotiry2Queue = new Queue<Object[]>();
-		Queue<Object[]> TCP_receive_priotiry3Queue = new Queue<Object[]>();
-		Queue<Object[]> TCP_receive_priotiry4Queue = new Queue<Object[]>();
-		Queue<Object[]> TCP_receive_priotiry5Queue = new Queue<Object[]>();
+		Queue<Object[]> TCP_receive_priority1Queue = new Queue<Object[]>();
+		Queue<Object[]> TCP_receive_priority2Queue = new Queue<Object[]>();
+		Queue<Object[]> TCP_receive_priority3Queue = new Queue<Object[]>();
+		Queue<Object[]> TCP_receive_priority4Queue = new Queue<Object[]>();
+		Queue<Object[]> TCP_receive_priority5Queue = new Queue<Object[]>();
 
-		Queue<Object[]> TCP_send_priotiry1Queue = new Queue<Object[]>();
-		Queue<Object[]> TCP_send_priotiry2Queue = new Queue<Object[]>();
-		Queue<Object[]> TCP_send_priotiry3Queue = new Queue<Object[]>();
-		Queue<Object[]> TCP_send_priotiry4Queue = new Queue<Object[]>();
-		Queue<Object[]> TCP_send_priotiry5Queue = new Queue<Object[]>();
+		Queue<Object[]> TCP_send_priority1Queue = new Queue<Object[]>();
+		Queue<Object[]> TCP_send_priority2Queue = new Queue<Object[]>();
+		Queue<Object[]> TCP_send_priority3Queue = new Queue<Object[]>();
+		Queue<Object[]> TCP_send_priority4Queue = new Queue<Object[]>();
+		Queue<Object[]> TCP_send_priority5Queue = new Queue<Object[]>();
 
 		Thread[] ThreadControl = new Thread[9];
 		Queue<String> Session_Message = new Queue<String>();
@@ -155,7 +155,7 @@ namespace GameFirst_IV_4
 						receive_buffer1_flag.WaitOne();
 						try
 						{
-							TCP_receive_priotiry1Queue.Enqueue((Object[])data);
+							TCP_receive_priority1Queue.Enqueue(data);
 						}
 						finally
 						{
@@ -168,7 +168,7 @@ namespace GameFirst_IV_4
 						receive_buffer2_flag.WaitOne();
 						try
 						{
-							TCP_receive_priotiry2Queue.Enqueue((Object[])data);
+							TCP_receive_priority2Queue.Enqueue(data);
 						}
 						finally
 						{
@@ -181,7 +181,7 @@ namespace GameFirst_IV_4
 						receive_buffer3_flag.WaitOne();
 						try
 						{
-							TCP_receive_priotiry3Queue.Enqueue((Object[])data);
+							TCP_receive_priority3Queue.Enqueue(data);
 						}
 						finally
 						{
@@ -194,7 +194,7 @@ namespace GameFirst_IV_4
 						receive_buffer4_flag.WaitOne();
 						try
 						{
-							TCP_receive_priotiry4Queue.Enqueue((Object[])data);
+							TCP_receive_priority4Queue.Enqueue(data);
 						}
 						finally
 						{
@@ -207,7 +207,7 @@ namespace GameFirst_IV_4
 						receive_buffer5_flag.WaitOne();
 						try
 						{
-							TCP_receive_priotiry5Queue.Enqueue((Object[])data);
+							TCP_receive_priority5Queue.Enqueue(data);
 						}
 						finally
 						{
@@ -231,7 +231,7 @@ namespace GameFirst_IV_4
 						receive_buffer1_flag.WaitOne();
 						try
 						{
-							DATAPACKET_LIST = (Object[])TCP_receive_priotiry1Queue.Dequeue();
+							DATAPACKET_LIST = TCP_receive_priority1Queue.Dequeue();
 						}
 						finally
 						{
@@ -245,7 +245,7 @@ namespace GameFirst_IV_4
 						receive_buffer2_flag.WaitOne();
 						try
 						{
-							DATAPACKET_LIST = (Object[])TCP_receive_priotiry2Queue.Dequeue();
+							DATAPACKET_LIST = TCP_receive_priority2Queue.Dequeue();
 						}
 						finally
 						{
@@ -258,7 +258,7 @@ namespace GameFirst_IV_4
 						receive_buffer3_flag.WaitOne();
 						try
 						{
-							DATAPACKET_LIST = (Object[])TCP_receive_priotiry3Queue.Dequeue();
+							DATAPACKET_LIST = TCP_receive_priority3Queue.Dequeue();
 						}
 						finally
 						{
@@ -272,7 +272,7 @@ namespace GameFirst_IV_4
 						receive_buffer4_flag.WaitOne();
 						try
 						{
-							DATAPACKET_LIST = (Object[])TCP_receive_priotiry4Queue.Dequeue();
+							DATAPACKET_LIST = TCP_receive_priority4Queue.Dequeue();
 						}
 						finally
 						{
@@ -285,7 +285,7 @@ namespace GameFirst_IV_4
 						receive_buffer5_flag.WaitOne();
 						try
 						{
-							DATAPACKET_LIST = (Object[])TCP_receive_priotiry5Queue.Dequeue();
+							DATAPACKET_LIST = TCP_receive_priority5Queue.Dequeue();
 						}
 						finally
 						{
@@ -310,7 +310,7 @@ namespace GameFirst_IV_4
 						send_buffer1_flag.WaitOne();
 						try
 						{
-							TCP_send_priotiry1Queue.Enqueue((Object[])data);
+							TCP_send_priority1Queue.Enqueue(data);
 						}
 						finally
 						{
@@ -323,7 +323,7 @@ namespace GameFirst_IV_4
 						send_buffer2_flag.WaitOne();
 						try
 						{
-							TCP_send_priotiry2Queue.Enqueue((Object[])data);
+							TCP_send_priority2Queue.Enqueue(data);
 						}
 						finally
 						{
@@ -336,7 +336,7 @@ namespace GameFirst_IV_4
 						send_buffer3_flag.WaitOne();
 						try
 						{
-							TCP_send_priotiry3Queue.Enqueue((Object[])data);
+							TCP_send_priority3Queue.Enqueue(data);
 						}
 						finally
 						{
@@ -349,7 +349,7 @@ namespace GameFirst_IV_4
 						send_buffer4_flag.WaitOne();
 						try
 						{
-							TCP_send_priotiry4Queue.Enqueue((Object[])data);
+							TCP_send_priority4Queue.Enqueue(data);
 						}
 						finally
 						{
@@ -362,7 +362,7 @@ namespace GameFirst_IV_4
 						send_buffer5_flag.WaitOne();
 						try
 						{
-							TCP_send_priotiry5Queue.Enqueue((Object[])data);
+							TCP_send_priority5Queue.Enqueue(data);
 						}
 						finally
 						{
@@ -386,7 +386,7 @@ namespace GameFirst_IV_4
 						send_buffer1_flag.WaitOne();
 						try
 						{
-							DATAPACKET_LIST = (Object[])TCP_send_priotiry1Queue.Dequeue();
+							DATAPACKET_LIST = TCP_send_priority1Queue.Dequeue();
 						}
 						finally
 						{
@@ -400,7 +400,7 @@ namespace GameFirst_IV_4
 						send_buffer2_flag.WaitOne();
 						try
 						{
-							DATAPACKET_LIST = (Object[])TCP_send_priotiry2Queue.Dequeue();
+							DATAPACKET_LIST = TCP_send_priority2Queue.Dequeue();
 						}
 						finally
 						{
@@ -413,7 +413,7 @@ namespace GameFirst_IV_4
 						send_buffer3_flag.WaitOne();
 						try
 						{
-							DATAPACKET_LIST = (Object[])TCP_send_priotiry3Queue.Dequeue();
+							DATAPACKET_LIST = TCP_send_priority3Queue.Dequeue();
 						}
 						finally
 						{
@@ -427,7 +427,7 @@ namespace GameFirst_IV_4
 						send_buffer4_flag.WaitOne();
 						try
 						{
-							DATAPACKET_LIST = (Object[])TCP_send_priotiry4Queue.Dequeue();
+							DATAPACKET_LIST = TCP_send_priority4Queue.Dequeue();
 						}
 						finally
 						{
@@ -440,7 +440,7 @@ namespace GameFirst_IV_4
 						send_buffer5_flag.WaitOne();
 						try
 						{
-							DATAPACKET_LIST = (Object[])TCP_send_priotiry5Queue.Dequeue();
+							DATAPACKET_LIST = TCP_send_priority5Queue.Dequeue();
 						}
 						finally
 						{
@@ -461,7 +461,7 @@ namespace GameFirst_IV_4
 			while (true)
 			{
 				#region send
-				if (TCP_send_priotiry2Queue.Count > 0)
+				if (TCP_send_priority2Queue.Count > 0)
 				{
 					Object[] DATAPACKET_LIST = get_send_Data(2);
 					byte[] databuffer = (byte[])DATAPACKET_LIST[1];
@@ -470,8 +470,8 @@ namespace GameFirst_IV_4
 
 					if (databuffer != null)
 					{
-						bool isemail = TcpSendFunction(id, databuffer, databuffer.Length);
-						if (isemail)
+						bool issuccess = TcpSendFunction(id, databuffer, databuffer.Length);
+						if (issuccess)
 						{
 							idlistflag.WaitOne();
 							try
@@ -485,7 +485,7 @@ namespace GameFirst_IV_4
 											sendMessageFlag.WaitOne();
 											if (TCP_SendMessage.Count > 0)
 											{
-												bool isgo = false;
+												bool exist = false;
 												try
 												{
 													for (int ga = 0; ga < TCP_SendMessage.Count; ga++)
@@ -493,22 +493,22 @@ namespace GameFirst_IV_4
 														if (TCP_SendMessage[ga][2] == id.ToString())
 														{
 															TCP_SendMessage[ga][4] = (Convert.ToInt32(TCP_SendMessage[ga][4]) + databuffer.Length).ToString();
-															isgo = true;
+															exist = true;
 															break;
 														}
 													}
 												}
 												catch { }
-												if (!isgo)
+												if (!exist)
 												{
-													string[] go_td = { System.DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss"), "SEND", id.ToString(), idlist[go][1], databuffer.Length.ToString(), "TCP" };
-													TCP_SendMessage.Add(go_td);
+													string[] message = { System.DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss"), "SEND", id.ToString(), idlist[go][1], databuffer.Length.ToString(), "TCP" };
+													TCP_SendMessage.Add(message);
 												}
 											}
 											else
 											{
-												string[] go_td = { System.DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss"), "SEND", id.ToString(), idlist[go][1], databuffer.Length.ToString(), "TCP" };
-												TCP_SendMessage.Add(go_td);
+												string[] message = { System.DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss"), "SEND", id.ToString(), idlist[go][1], databuffer.Length.ToString(), "TCP" };
+												TCP_SendMessage.Add(message);
 											}
 											sendMessageFlag.ReleaseMutex();
 											break;
@@ -530,7 +530,7 @@ namespace GameFirst_IV_4
 				}
 				#endregion
 				#region receive
-				if (TCP_receive_priotiry2Queue.Count > 0)
+				if (TCP_receive_priority2Queue.Count > 0)
 				{
 					Object[] DATAPACKET_LIST = get_receive_Data(2);
 					byte[] databuffer = (byte[])DATAPACKET_LIST[1];
@@ -553,7 +553,7 @@ namespace GameFirst_IV_4
 											transMessageFlag.WaitOne();
 											if (TCP_TransMessage.Count > 0)
 											{
-												bool isgo = false;
+												bool exist = false;
 												try
 												{
 													for (int ga = 0; ga < TCP_TransMessage.Count; ga++)
@@ -561,22 +561,22 @@ namespace GameFirst_IV_4
 														if (TCP_TransMessage[ga][2] == id.ToString())
 														{
 															TCP_TransMessage[ga][4] = (Convert.ToInt32(TCP_TransMessage[ga][4]) + databuffer.Length).ToString();
-															isgo = true;
+															exist = true;
 															break;
 														}
 													}
 												}
 												catch { }
-												if (!isgo)
+												if (!exist)
 												{
-													string[] go_td = { System.DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss"), "RECEIVE", id.ToString(), idlist[go][1], databuffer.Length.ToString(), "TCP" };
-													TCP_TransMessage.Add(go_td);
+													string[] message = { System.DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss"), "RECEIVE", id.ToString(), idlist[go][1], databuffer.Length.ToString(), "TCP" };
+													TCP_TransMessage.Add(message);
 												}
 											}
 											else
 											{
-												string[] go_td = { System.DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss"), "RECEIVE", id.ToString(), idlist[go][1], databuffer.Length.ToString(), "TCP" };
-												TCP_TransMessage.Add(go_td);
+												string[] message = { System.DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss"), "RECEIVE", id.ToString(), idlist[go][1], databuffer.Length.ToString(), "TCP" };
+												TCP_TransMessage.Add(message);
 											}
 											transMessageFlag.ReleaseMutex();
 											break;
@@ -606,7 +606,7 @@ namespace GameFirst_IV_4
 			while (true)
 			{
 				#region send
-				if (TCP_send_priotiry3Queue.Count > 0)
+				if (TCP_send_priority3Queue.Count > 0)
 				{
 					Object[] DATAPACKET_LIST = get_send_Data(3);
 					byte[] databuffer = (byte[])DATAPACKET_LIST[1];
@@ -615,8 +615,8 @@ namespace GameFirst_IV_4
 
 					if (databuffer != null)
 					{
-						bool isemail = TcpSendFunction(id, databuffer, databuffer.Length);
-						if (isemail)
+						bool issuccess = TcpSendFunction(id, databuffer, databuffer.Length);
+						if (issuccess)
 						{
 							idlistflag.WaitOne();
 							try
@@ -630,7 +630,7 @@ namespace GameFirst_IV_4
 											sendMessageFlag.WaitOne();
 											if (TCP_SendMessage.Count > 0)
 											{
-												bool isgo = false;
+												bool exist = false;
 												try
 												{
 													for (int ga = 0; ga < TCP_SendMessage.Count; ga++)
@@ -638,22 +638,22 @@ namespace GameFirst_IV_4
 														if (TCP_SendMessage[ga][2] == id.ToString())
 														{
 															TCP_SendMessage[ga][4] = (Convert.ToInt32(TCP_SendMessage[ga][4]) + databuffer.Length).ToString();
-															isgo = true;
+															exist = true;
 															break;
 														}
 													}
 												}
 												catch { }
-												if (!isgo)
+												if (!exist)
 												{
-													string[] go_td = { System.DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss"), "SEND", id.ToString(), idlist[go][1], databuffer.Length.ToString(), "TCP" };
-													TCP_SendMessage.Add(go_td);
+													string[] message = { System.DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss"), "SEND", id.ToString(), idlist[go][1], databuffer.Length.ToString(), "TCP" };
+													TCP_SendMessage.Add(message);
 												}
 											}
 											else
 											{
-												string[] go_td = { System.DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss"), "SEND", id.ToString(), idlist[go][1], databuffer.Length.ToString(), "TCP" };
-												TCP_SendMessage.Add(go_td);
+												string[] message = { System.DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss"), "SEND", id.ToString(), idlist[go][1], databuffer.Length.ToString(), "TCP" };
+												TCP_SendMessage.Add(message);
 											}
 											sendMessageFlag.ReleaseMutex();
 											break;
@@ -674,7 +674,7 @@ namespace GameFirst_IV_4
 				}
 				#endregion
 				#region receive
-				if (TCP_receive_priotiry3Queue.Count > 0)
+				if (TCP_receive_priority3Queue.Count > 0)
 				{
 					Object[] DATAPACKET_LIST = get_receive_Data(3);
 					byte[] databuffer = (byte[])DATAPACKET_LIST[1];
@@ -697,7 +697,7 @@ namespace GameFirst_IV_4
 											transMessageFlag.WaitOne();
 											if (TCP_TransMessage.Count > 0)
 											{
-												bool isgo = false;
+												bool exist = false;
 												try
 												{
 													for (int ga = 0; ga < TCP_TransMessage.Count; ga++)
@@ -705,22 +705,22 @@ namespace GameFirst_IV_4
 														if (TCP_TransMessage[ga][2] == id.ToString())
 														{
 															TCP_TransMessage[ga][4] = (Convert.ToInt32(TCP_TransMessage[ga][4]) + databuffer.Length).ToString();
-															isgo = true;
+															exist = true;
 															break;
 														}
 													}
 												}
 												catch { }
-												if (!isgo)
+												if (!exist)
 												{
-													string[] go_td = { System.DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss"), "RECEIVE", id.ToString(), idlist[go][1], databuffer.Length.ToString(), "TCP" };
-													TCP_TransMessage.Add(go_td);
+													string[] message = { System.DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss"), "RECEIVE", id.ToString(), idlist[go][1], databuffer.Length.ToString(), "TCP" };
+													TCP_TransMessage.Add(message);
 												}
 											}
 											else
 											{
-												string[] go_td = { System.DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss"), "RECEIVE", id.ToString(), idlist[go][1], databuffer.Length.ToString(), "TCP" };
-												TCP_TransMessage.Add(go_td);
+												string[] message = { System.DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss"), "RECEIVE", id.ToString(), idlist[go][1], databuffer.Length.ToString(), "TCP" };
+												TCP_TransMessage.Add(message);
 											}
 											transMessageFlag.ReleaseMutex();
 											break;
@@ -750,7 +750,7 @@ namespace GameFirst_IV_4
 			while (true)
 			{
 				#region send
-				if (TCP_send_priotiry4Queue.Count > 0)
+				if (TCP_send_priority4Queue.Count > 0)
 				{
 					Object[] DATAPACKET_LIST = get_send_Data(4);
 					byte[] databuffer = (byte[])DATAPACKET_LIST[1];
@@ -759,8 +759,8 @@ namespace GameFirst_IV_4
 
 					if (databuffer != null)
 					{
-						bool isemail = TcpSendFunction(id, databuffer, databuffer.Length);
-						if (isemail)
+						bool issuccess = TcpSendFunction(id, databuffer, databuffer.Length);
+						if (issuccess)
 						{
 							idlistflag.WaitOne();
 							try
@@ -774,7 +774,7 @@ namespace GameFirst_IV_4
 											sendMessageFlag.WaitOne();
 											if (TCP_SendMessage.Count > 0)
 											{
-												bool isgo = false;
+												bool exist = false;
 												try
 												{
 													for (int ga = 0; ga < TCP_SendMessage.Count; ga++)
@@ -782,22 +782,22 @@ namespace GameFirst_IV_4
 														if (TCP_SendMessage[ga][2] == id.ToString())
 														{
 															TCP_SendMessage[ga][4] = (Convert.ToInt32(TCP_SendMessage[ga][4]) + databuffer.Length).ToString();
-															isgo = true;
+															exist = true;
 															break;
 														}
 													}
 												}
 												catch { }
-												if (!isgo)
+												if (!exist)
 												{
-													string[] go_td = { System.DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss"), "SEND", id.ToString(), idlist[go][1], databuffer.Length.ToString(), "TCP" };
-													TCP_SendMessage.Add(go_td);
+													string[] message = { System.DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss"), "SEND", id.ToString(), idlist[go][1], databuffer.Length.ToString(), "TCP" };
+													TCP_SendMessage.Add(message);
 												}
 											}
 											else
 											{
-												string[] go_td = { System.DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss"), "SEND", id.ToString(), idlist[go][1], databuffer.Length.ToString(), "TCP" };
-												TCP_SendMessage.Add(go_td);
+												string[] message = { System.DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss"), "SEND", id.ToString(), idlist[go][1], databuffer.Length.ToString(), "TCP" };
+												TCP_SendMessage.Add(message);
 											}
 											sendMessageFlag.ReleaseMutex();
 											break;
@@ -818,7 +818,7 @@ namespace GameFirst_IV_4
 				}
 				#endregion
 				#region receive
-				if (TCP_receive_priotiry4Queue.Count > 0)
+				if (TCP_receive_priority4Queue.Count > 0)
 				{
 					Object[] DATAPACKET_LIST = get_receive_Data(4);
 					byte[] databuffer = (byte[])DATAPACKET_LIST[1];
@@ -842,7 +842,7 @@ namespace GameFirst_IV_4
 											transMessageFlag.WaitOne();
 											if (TCP_TransMessage.Count > 0)
 											{
-												bool isgo = false;
+												bool exist = false;
 												try
 												{
 													for (int ga = 0; ga < TCP_TransMessage.Count; ga++)
@@ -850,22 +850,22 @@ namespace GameFirst_IV_4
 														if (TCP_TransMessage[ga][2] == id.ToString())
 														{
 															TCP_TransMessage[ga][4] = (Convert.ToInt32(TCP_TransMessage[ga][4]) + databuffer.Length).ToString();
-															isgo = true;
+															exist = true;
 															break;
 														}
 													}
 												}
 												catch { }
-												if (!isgo)
+												if (!exist)
 												{
-													string[] go_td = { System.DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss"), "RECEIVE", id.ToString(), idlist[go][1], databuffer.Length.ToString(), "TCP" };
-													TCP_TransMessage.Add(go_td);
+													string[] message = { System.DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss"), "RECEIVE", id.ToString(), idlist[go][1], databuffer.Length.ToString(), "TCP" };
+													TCP_TransMessage.Add(message);
 												}
 											}
 											else
 											{
-												string[] go_td = { System.DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss"), "RECEIVE", id.ToString(), idlist[go][1], databuffer.Length.ToString(), "TCP" };
-												TCP_TransMessage.Add(go_td);
+												string[] message = { System.DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss"), "RECEIVE", id.ToString(), idlist[go][1], databuffer.Length.ToString(), "TCP" };
+												TCP_TransMessage.Add(message);
 											}
 											transMessageFlag.ReleaseMutex();
 											break;
@@ -895,7 +895,7 @@ namespace GameFirst_IV_4
 			while (true)
 			{
 				#region send
-				if (TCP_send_priotiry5Queue.Count > 0)
+				if (TCP_send_priority5Queue.Count > 0)
 				{
 					Object[] DATAPACKET_LIST = get_send_Data(5);
 					byte[] databuffer = (byte[])DATAPACKET_LIST[1];
@@ -904,8 +904,8 @@ namespace GameFirst_IV_4
 
 					if (databuffer != null)
 					{
-						bool isemail = TcpSendFunction(id, databuffer, databuffer.Length);
-						if (isemail)
+						bool issuccess = TcpSendFunction(id, databuffer, databuffer.Length);
+						if (issuccess)
 						{
 							idlistflag.WaitOne();
 							try
@@ -919,7 +919,7 @@ namespace GameFirst_IV_4
 											sendMessageFlag.WaitOne();
 											if (TCP_SendMessage.Count > 0)
 											{
-												bool isgo = false;
+												bool exist = false;
 												try
 												{
 													for (int ga = 0; ga < TCP_SendMessage.Count; ga++)
@@ -927,22 +927,22 @@ namespace GameFirst_IV_4
 														if (TCP_SendMessage[ga][2] == id.ToString())
 														{
 															TCP_SendMessage[ga][4] = (Convert.ToInt32(TCP_SendMessage[ga][4]) + databuffer.Length).ToString();
-															isgo = true;
+															exist = true;
 															break;
 														}
 													}
 												}
 												catch { }
-												if (!isgo)
+												if (!exist)
 												{
-													string[] go_td = { System.DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss"), "SEND", id.ToString(), idlist[go][1], databuffer.Length.ToString(), "TCP" };
-													TCP_SendMessage.Add(go_td);
+													string[] message = { System.DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss"), "SEND", id.ToString(), idlist[go][1], databuffer.Length.ToString(), "TCP" };
+													TCP_SendMessage.Add(message);
 												}
 											}
 											else
 											{
-												string[] go_td = { System.DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss"), "SEND", id.ToString(), idlist[go][1], databuffer.Length.ToString(), "TCP" };
-												TCP_SendMessage.Add(go_td);
+												string[] message = { System.DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss"), "SEND", id.ToString(), idlist[go][1], databuffer.Length.ToString(), "TCP" };
+												TCP_SendMessage.Add(message);
 											}
 											sendMessageFlag.ReleaseMutex();
 											break;
@@ -963,7 +963,7 @@ namespace GameFirst_IV_4
 				}
 				#endregion
 				#region receive
-				if (TCP_receive_priotiry5Queue.Count > 0)
+				if (TCP_receive_priority5Queue.Count > 0)
 				{
 					Object[] DATAPACKET_LIST = get_receive_Data(5);
 					byte[] databuffer = (byte[])DATAPACKET_LIST[1];
@@ -987,7 +987,7 @@ namespace GameFirst_IV_4
 											transMessageFlag.WaitOne();
 											if (TCP_TransMessage.Count > 0)
 											{
-												bool isgo = false;
+												bool exist = false;
 												try
 												{
 													for (int ga = 0; ga < TCP_TransMessage.Count; ga++)
@@ -995,22 +995,22 @@ namespace GameFirst_IV_4
 														if (TCP_TransMessage[ga][2] == id.ToString())
 														{
 															TCP_TransMessage[ga][4] = (Convert.ToInt32(TCP_TransMessage[ga][4]) + databuffer.Length).ToString();
-															isgo = true;
+															exist = true;
 															break;
 														}
 													}
 												}
 												catch { }
-												if (!isgo)
+												if (!exist)
 												{
-													string[] go_td = { System.DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss"), "RECEIVE", id.ToString(), idlist[go][1], databuffer.Length.ToString(), "TCP" };
-													TCP_TransMessage.Add(go_td);
+													string[] message = { System.DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss"), "RECEIVE", id.ToString(), idlist[go][1], databuffer.Length.ToString(), "TCP" };
+													TCP_TransMessage.Add(message);
 												}
 											}
 											else
 											{
-												string[] go_td = { System.DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss"), "RECEIVE", id.ToString(), idlist[go][1], databuffer.Length.ToString(), "TCP" };
-												TCP_TransMessage.Add(go_td);
+												string[] message = { System.DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss"), "RECEIVE", id.ToString(), idlist[go][1], databuffer.Length.ToString(), "TCP" };
+												TCP_TransMessage.Add(message);
 											}
 											transMessageFlag.ReleaseMutex();
 											break;
@@ -1042,8 +1042,8 @@ namespace GameFirst_IV_4
 			{
 				#region TCPMessage
 				transMessageFlag.WaitOne();
-				bool date1 = TCP_TransMessage.Count > 0 || TCP_SendMessage.Count > 0;
-				if (date1)
+				bool hasMessage = TCP_TransMessage.Count > 0 || TCP_SendMessage.Count > 0;
+				if (hasMessage)
 				{
 					List<string> td = new List<string>();
 					for (int go = 0; go < TCP_TransMessage.Count; go++)
@@ -1168,8 +1168,8 @@ namespace GameFirst_IV_4
 										if (data[go] != "")
 											if (data[go] != @"\r")
 											{
-												string[] go_td = Regex.Replace(data[go], @"\r", String.Empty).Split(';');
-												qoslist.Add(go_td);
+												string[] entry = Regex.Replace(data[go], @"\r", String.Empty).Split(';');
+												qoslist.Add(entry);
 											}
 									}
 								}
@@ -1214,12 +1214,12 @@ namespace GameFirst_IV_4
 									{
 										if (data[go] != "")
 										{
-											string[] go_td = Regex.Replace(data[go], @"\r", String.Empty).Split(';');
-											if (go_td.Length > 1)
+											string[] entry = Regex.Replace(data[go], @"\r", String.Empty).Split(';');
+											if (entry.Length > 1)
 											{
-												double gnum = Convert.ToDouble(go_td[1]);
-												go_td[1] = gnum.ToString();
-												speedcontroldown.Add(go_td);
+												double speed = Convert.ToDouble(entry[1]);
+												entry[1] = speed.ToString();
+												speedcontroldown.Add(entry);
 											}
 										}
 									}
@@ -1264,12 +1264,12 @@ namespace GameFirst_IV_4
 									{
 										if (data[go] != "")
 										{
-											string[] go_td = Regex.Replace(data[go], @"\r", String.Empty).Split(';');
-											if (go_td.Length > 1)
+											string[] entry = Regex.Replace(data[go], @"\r", String.Empty).Split(';');
+											if (entry.Length > 1)
 											{
-												double gnum = Convert.ToDouble(go_td[1]);
-												go_td[1] = gnum.ToString();
-												speedcontrolup.Add(go_td);
+												double speed = Convert.ToDouble(entry[1]);
+												entry[1] = speed.ToString();
+												speedcontrolup.Add(entry);
 											}
 										}
 									}
@@ -1319,8 +1319,8 @@ namespace GameFirst_IV_4
 										if (data[go] != "")
 											if (data[go] != @"\r")
 											{
-												string god = Regex.Replace(data[go], @"\r", String.Empty);
-												whitelist.Add(god);
+												string whiteProcess = Regex.Replace(data[go], @"\r", String.Empty);
+												whitelist.Add(whiteProcess);
 											}
 									}
 								}
@@ -1511,8 +1511,8 @@ namespace GameFirst_IV_4
 										{
 											for (int ss = 0; ss < idlist.Count; ss++)
 											{
-												string[] gg = idlist[ss][1].Split('\\');
-												if (gg[gg.Length - 1] == Process_List[pg][1])
+												string[] pathParts = idlist[ss][1].Split('\\');
+												if (pathParts[pathParts.Length - 1] == Process_List[pg][1])
 												{
 													trancontrol(Convert.ToUInt32(idlist[ss][0]), Convert.ToInt32(qoslist[go][1]), isblock);
 												}
@@ -1588,9 +1588,9 @@ namespace GameFirst_IV_4
 						string interfaceNUM = null;
 						for (int o = 0; o < teamlist.Count; o++)
 						{
-							string strTTMP = null;
-							strTTMP = NFAPI.nf_getProcessName(connInfo.processId).Split('\\')[NFAPI.nf_getProcessName(connInfo.processId).Split('\\').Length - 1];
-							if (teamlist[o] != null && teamlist[o][0] == strTTMP)
+							string processName = null;
+							processName = NFAPI.nf_getProcessName(connInfo.processId).Split('\\')[NFAPI.nf_getProcessName(connInfo.processId).Split('\\').Length - 1];
+							if (teamlist[o] != null && teamlist[o][0] == processName)
 							{
 								ip2 = teamlist[o][1];
 								interfaceNUM = teamlist[o][2];
@@ -1626,7 +1626,7 @@ namespace GameFirst_IV_4
 					if (!isblock)
 					{
 						NFAPI.nf_tcpSetConnectionState(id, 0);
-						if (TCP_receive_priotiry1Queue.Count > maxbuffersize)
+						if (TCP_receive_priority1Queue.Count > maxbuffersize)
 						{
 							NFAPI.nf_tcpSetConnectionState(id, 1);
 						}
@@ -1644,7 +1644,7 @@ namespace GameFirst_IV_4
 					if (!isblock)
 					{
 						NFAPI.nf_tcpSetConnectionState(id, 0);
-						if (TCP_receive_priotiry2Queue.Count > maxbuffersize)
+						if (TCP_receive_priority2Queue.Count > maxbuffersize)
 						{
 							NFAPI.nf_tcpSetConnectionState(id, 1);
 						}
@@ -1662,7 +1662,7 @@ namespace GameFirst_IV_4
 					if (!isblock)
 					{
 						NFAPI.nf_tcpSetConnectionState(id, 0);
-						if (TCP_receive_priotiry3Queue.Count > maxbuffersize)
+						if (TCP_receive_priority3Queue.Count > maxbuffersize)
 						{
 							NFAPI.nf_tcpSetConnectionState(id, 1);
 						}
@@ -1680,7 +1680,7 @@ namespace GameFirst_IV_4
 					if (!isblock)
 					{
 						NFAPI.nf_tcpSetConnectionState(id, 0);
-						if (TCP_receive_priotiry4Queue.Count > maxbuffersize)
+						if (TCP_receive_priority4Queue.Count > maxbuffersize)
 						{
 							NFAPI.nf_tcpSetConnectionState(id, 1);
 						}
@@ -1698,7 +1698,7 @@ namespace GameFirst_IV_4
 					if (!isblock)
 					{
 						NFAPI.nf_tcpSetConnectionState(id, 0);
-						if (TCP_receive_priotiry5Queue.Count > maxbuffersize)
+						if (TCP_receive_priority5Queue.Count > maxbuffersize)
 						{
 							NFAPI.nf_tcpSetConnectionState(id, 1);
 						}
@@ -1865,16 +1865,16 @@ namespace GameFirst_IV_4
 			}
 			else
 			{
-				bool ipold = false;
+				bool exist = false;
 				for (int go = 0; go < idlist.Count; go++)
 				{
 					if (pnew == idlist[go][1] && id.ToString() == idlist[go][0])
 					{
-						ipold = true;
+						exist = true;
 						break;
 					}
 				}
-				if (!ipold)
+				if (!exist)
 				{
 					string[] data = new string[2] { id.ToString(), pnew };
 					idlist.Add(data);
@@ -2243,8 +2243,8 @@ namespace GameFirst_IV_4
 								if (!isBlockPacket)
 								{
 									#region tcpReceiveout
-									bool isemail = TcpReceiveFunction(id, pt, len);
-									if (isemail)
+									bool issuccess = TcpReceiveFunction(id, pt, len);
+									if (issuccess)
 									{
 										idlistflag.WaitOne();
 										try
@@ -2258,7 +2258,7 @@ namespace GameFirst_IV_4
 														transMessageFlag.WaitOne();
 														if (TCP_TransMessage.Count > 0)
 														{
-															bool isgo = false;
+															bool exist = false;
 															try
 															{
 																for (int ga = 0; ga < TCP_TransMessage.Count; ga++)
@@ -2266,22 +2266,22 @@ namespace GameFirst_IV_4
 																	if (TCP_TransMessage[ga][2] == id.ToString())
 																	{
 																		TCP_TransMessage[ga][4] = (Convert.ToInt32(TCP_TransMessage[ga][4]) + pt.Length).ToString();
-																		isgo = true;
+																		exist = true;
 																		break;
 																	}
 																}
 															}
 															catch { }
-															if (!isgo)
+															if (!exist)
 															{
-																string[] go_td = { System.DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss"), "RECEIVE", id.ToString(), idlist[go][1], pt.Length.ToString(), "TCP" };
-																TCP_TransMessage.Add(go_td);
+																string[] message = { System.DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss"), "RECEIVE", id.ToString(), idlist[go][1], pt.Length.ToString(), "TCP" };
+																TCP_TransMessage.Add(message);
 															}
 														}
 														else
 														{
-															string[] go_td = { System.DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss"), "RECEIVE", id.ToString(), idlist[go][1], pt.Length.ToString(), "TCP" };
-															TCP_TransMessage.Add(go_td);
+															string[] message = { System.DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss"), "RECEIVE", id.ToString(), idlist[go][1], pt.Length.ToString(), "TCP" };
+															TCP_TransMessage.Add(message);
 														}
 														transMessageFlag.ReleaseMutex();
 														break;
@@ -2357,7 +2357,7 @@ namespace GameFirst_IV_4
 		private bool TcpReceiveFunction(ulong id, byte[] mbuf, int len)
 		{
 			string p = null;
-			bool isnumber = false;
+			bool isListed = false;
 			idlistflag.WaitOne();
 			try
 			{
@@ -2370,7 +2370,7 @@ namespace GameFirst_IV_4
 							{
 								string[] tmp = idlist[go][1].Split('\\');
 								p = tmp[tmp.Length - 1];
-								isnumber = true;
+								isListed = true;
 								break;
 							}
 
@@ -2385,7 +2385,7 @@ namespace GameFirst_IV_4
 			{
 				idlistflag.ReleaseMutex();
 			}
-			double downileft = 1000000000000000;
+			double downloadLimit = 1000000000000000;
 			eh_speedcontroldown_flag.WaitOne();
 			if (speedcontroldown.Count > 0)
 			{
@@ -2399,8 +2399,8 @@ namespace GameFirst_IV_4
 								trbyte_flag.WaitOne();
 								trbyte = trbyte + len;
 								trbyte_flag.ReleaseMutex();
-								downileft = Convert.ToDouble(speedcontroldown[g][1]);
-								downileft = downileft * 1024 * 1024 / 8;
+								downloadLimit = Convert.ToDouble(speedcontroldown[g][1]);
+								downloadLimit = downloadLimit * 1024 * 1024 / 8;
 								break;
 							}
 					}
@@ -2414,16 +2414,16 @@ namespace GameFirst_IV_4
 			eh_speedcontroldown_flag.ReleaseMutex();
 
 			trbyte_flag.WaitOne();
-			int ana = trbyte;
+			int receivedBytes = trbyte;
 			trbyte_flag.ReleaseMutex();
 
-			if (isnumber == false)
+			if (isListed == false)
 			{
 				tcpReceiveout(id, mbuf);
 			}
 			else
 			{
-				if (isnumber == true && ana <= downileft)
+				if (isListed == true && receivedBytes <= downloadLimit)
 				{
 					tcpReceiveout(id, mbuf);
 					return true;
@@ -2431,11 +2431,11 @@ namespace GameFirst_IV_4
 				else
 				{
 					//over this second's budget: hold the data until speedcontrol resets the count, then post it
-					while (ana > downileft)
+					while (receivedBytes > downloadLimit)
 					{
 						Thread.Sleep(1);
 						trbyte_flag.WaitOne();
-						ana = trbyte;
+						receivedBytes = trbyte;
 						trbyte_flag.ReleaseMutex();
 					}
 					tcpReceiveout(id, mbuf);
@@ -2630,7 +2630,7 @@ namespace GameFirst_IV_4
 														sendMessageFlag.WaitOne();
 														if (TCP_SendMessage.Count > 0)
 														{
-															bool isgo = false;
+															bool exist = false;
 															try
 															{
 																for (int ga = 0; ga < TCP_SendMessage.Count; ga++)
@@ -2638,22 +2638,22 @@ namespace GameFirst_IV_4
 																	if (TCP_SendMessage[ga][2] == id.ToString())
 																	{
 																		TCP_SendMessage[ga][4] = (Convert.ToInt32(TCP_SendMessage[ga][4]) + len).ToString();
-																		isgo = true;
+																		exist = true;
 																		break;
 																	}
 																}
 															}
 															catch { }
-															if (!isgo)
+															if (!exist)
 															{
-																string[] go_td = { System.DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss"), "SEND", id.ToString(), idlist[go][1], len.ToString(), "TCP" };
-																TCP_SendMessage.Add(go_td);
+																string[] message = { System.DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss"), "SEND", id.ToString(), idlist[go][1], len.ToString(), "TCP" };
+																TCP_SendMessage.Add(message);
 															}
 														}
 														else
 														{
-															string[] go_td = { System.DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss"), "SEND", id.ToString(), idlist[go][1], len.ToString(), "TCP" };
-															TCP_SendMessage.Add(go_td);
+															string[] message = { System.DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss"), "SEND", id.ToString(), idlist[go][1], len.ToString(), "TCP" };
+															TCP_SendMessage.Add(message);
 														}
 														sendMessageFlag.ReleaseMutex();
 														break;
@@ -2720,7 +2720,7 @@ namespace GameFirst_IV_4
 		private bool TcpSendFunction(ulong id, byte[] mbuf, int len)
 		{
 			string p = null;
-			bool isnumber = false;
+			bool isListed = false;
 			idlistflag.WaitOne();
 			try
 			{
@@ -2731,7 +2731,7 @@ namespace GameFirst_IV_4
 						{
 							string[] tmp = idlist[go][1].Split('\\');
 							p = tmp[tmp.Length - 1];
-							isnumber = true;
+							isListed = true;
 							break;
 						}
 				}
@@ -2740,7 +2740,7 @@ namespace GameFirst_IV_4
 			{
 				idlistflag.ReleaseMutex();
 			}
-			double upileft = 1000000000000000;
+			double uploadLimit = 1000000000000000;
 			eh_speedcontrolup_flag.WaitOne();
 			if (speedcontrolup.Count > 0)
 			{
@@ -2754,8 +2754,8 @@ namespace GameFirst_IV_4
 								sendbyte_flag.WaitOne();
 								sendbyte = sendbyte + len;
 								sendbyte_flag.ReleaseMutex();
-								upileft = Convert.ToDouble(speedcontrolup[g][1]);
-								upileft = upileft * 1024 * 1024 / 8;
+								uploadLimit = Convert.ToDouble(speedcontrolup[g][1]);
+								uploadLimit = uploadLimit * 1024 * 1024 / 8;
 								break;
 							}
 					}
@@ -2768,27 +2768,27 @@ namespace GameFirst_IV_4
 			eh_speedcontrolup_flag.ReleaseMutex();
 
 			sendbyte_flag.WaitOne();
-			int tata = sendbyte;
+			int sentBytes = sendbyte;
 			sendbyte_flag.ReleaseMutex();
-			if (isnumber == false)
+			if (isListed == false)
 			{
 				tcpSendout(id, mbuf);
 			}
 			else
 			{
-				if (isnumber == true && tata <= upileft)
+				if (isListed == true && sentBytes <= uploadLimit)
 				{
 					tcpSendout(id, mbuf);
 					return true;
 				}
-				else if (isnumber == true && tata > upileft)
+				else if (isListed == true && sentBytes > uploadLimit)
 				{
 					//over this second's budget: hold the data until speedcontrol resets the count, then post it
-					while (tata > upileft)
+					while (sentBytes > uploadLimit)
 					{
 						Thread.Sleep(1);
 						sendbyte_flag.WaitOne();
-						tata = sendbyte;
+						sentBytes = sendbyte;
 						sendbyte_flag.ReleaseMutex();
 					}
 					tcpSendout(id, mbuf);
@@ -2819,17 +2819,17 @@ namespace GameFirst_IV_4
 			}
 			else
 			{
-				bool ipold = false;
+				bool exist = false;
 				for (int go = 0; go < udpidlist.Count; go++)
 				{
 					if (udpidlist[go] != null)
 						if (pnew == udpidlist[go][1] && id.ToString() == udpidlist[go][0])
 						{
-							ipold = true;
+							exist = true;
 							break;
 						}
 				}
-				if (!ipold)
+				if (!exist)
 				{
 					string[] data = new string[2] { id.ToString(), pnew };
 					udpidlist.Add(data);
@@ -3099,7 +3099,7 @@ namespace GameFirst_IV_4
 								{
 									if (TCP_TransMessage.Count > 0)
 									{
-										bool isgo = false;
+										bool exist = false;
 										try
 										{
 											for (int go = 0; go < TCP_TransMessage.Count; go++)
@@ -3107,22 +3107,22 @@ namespace GameFirst_IV_4
 												if (TCP_TransMessage[go][2] == id.ToString())
 												{
 													TCP_TransMessage[go][4] = (Convert.ToInt32(TCP_TransMessage[go][4]) + len).ToString();
-													isgo = true;
+													exist = true;
 													break;
 												}
 											}
 										}
 										catch { }
-										if (!isgo)
+										if (!exist)
 										{
-											string[] go_td = { System.DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss"), "RECEIVE", id.ToString(), p, len.ToString(), "UDP" };
-											TCP_TransMessage.Add(go_td);
+											string[] message = { System.DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss"), "RECEIVE", id.ToString(), p, len.ToString(), "UDP" };
+											TCP_TransMessage.Add(message);
 										}
 									}
 									else
 									{
-										string[] go_td = { System.DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss"), "RECEIVE", id.ToString(), p, len.ToString(), "UDP" };
-										TCP_TransMessage.Add(go_td);
+										string[] message = { System.DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss"), "RECEIVE", id.ToString(), p, len.ToString(), "UDP" };
+										TCP_TransMessage.Add(message);
 									}
 								}
 								finally
@@ -3147,7 +3147,7 @@ namespace GameFirst_IV_4
 							{
 								if (TCP_TransMessage.Count > 0)
 								{
-									bool isgo = false;
+									bool exist = false;
 									try
 									{
 										for (int go = 0; go < TCP_TransMessage.Count; go++)
@@ -3155,22 +3155,22 @@ namespace GameFirst_IV_4
 											if (TCP_TransMessage[go][2] == id.ToString())
 											{
 												TCP_TransMessage[go][4] = (Convert.ToInt32(TCP_TransMessage[go][4]) + len).ToString();
-												isgo = true;
+												exist = true;
 												break;
 											}
 										}
 									}
 									catch { }
-									if (!isgo)
+									if (!exist)
 									{
-										string[] go_td = { System.DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss"), "RECEIVE", id.ToString(), p, len.ToString(), "UDP" };
-										TCP_TransMessage.Add(go_td);
+										string[] message = { System.DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss"), "RECEIVE", id.ToString(), p, len.ToString(), "UDP" };
+										TCP_TransMessage.Add(message);
 									}
 								}
 								else
 								{
-									string[] go_td = { System.DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss"), "RECEIVE", id.ToString(), p, len.ToString(), "UDP" };
-									TCP_TransMessage.Add(go_td);
+									string[] message = { System.DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss"), "RECEIVE", id.ToString(), p, len.ToString(), "UDP" };
+									TCP_TransMessage.Add(message);
 								}
 							}
 							finally
@@ -3194,7 +3194,7 @@ namespace GameFirst_IV_4
 						{
 							if (TCP_TransMessage.Count > 0)
 							{
-								bool isgo = false;
+								bool exist = false;
 								try
 								{
 									for (int go = 0; go < TCP_TransMessage.Count; go++)
@@ -3202,22 +3202,22 @@ namespace GameFirst_IV_4
 										if (TCP_TransMessage[go][2] == id.ToString())
 										{
 											TCP_TransMessage[go][4] = (Convert.ToInt32(TCP_TransMessage[go][4]) + len).ToString();
-											isgo = true;
+											exist = true;
 											break;
 										}
 									}
 								}
 								catch { }
-								if (!isgo)
+								if (!exist)
 								{
-									string[] go_td = { System.DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss"), "RECEIVE", id.ToString(), p, len.ToString(), "UDP" };
-									TCP_TransMessage.Add(go_td);
+									string[] message = { System.DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss"), "RECEIVE", id.ToString(), p, len.ToString(), "UDP" };
+									TCP_TransMessage.Add(message);
 								}
 							}
 							else
 							{
-								string[] go_td = { System.DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss"), "RECEIVE", id.ToString(), p, len.ToString(), "UDP" };
-								TCP_TransMessage.Add(go_td);
+								string[] message = { System.DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss"), "RECEIVE", id.ToString(), p, len.ToString(), "UDP" };
+								TCP_TransMessage.Add(message);
 							}
 						}
 						finally
