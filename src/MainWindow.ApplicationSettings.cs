@@ -347,31 +347,30 @@ namespace GameFirst_IV_4
             if (action)
             {
                 string[] colors = new string[] { "#FF00FF00", "#FFFF0101", "#FFA400FF", "#FF00EAFF", "#FFFFFF00" };
-                string macaddr = null;
-                string cutMac = null;
-                List<string> cutMac_list = new List<string>();
+                string gateway = null;
+                string interfaceIndex = null;
                 string netname = null;
-                string netname2 = null;
+                string appname = null;
                 networkcardinfoFlag.WaitOne();
                 try
                 {
                     netname = ((ComboBox)sender).SelectedItem.ToString();
-                    netname2 = ((ComboBox)sender).Tag.ToString();
-                    //getmac from networkcardlist
+                    appname = ((ComboBox)sender).Tag.ToString();
+                    //gateway and interface index from networkcardlist
                     if (NetWorkCardInfo.Count > 1)
                     {
                         for (int i = 0; i < NetWorkCardInfo.Count; i++)
                         {
                             if (NetWorkCardInfo[i][0] == netname)
                             {
-                                macaddr = NetWorkCardInfo[i][2];
+                                gateway = NetWorkCardInfo[i][2];
                                 if (NetWorkCardInfo[i].Length > 3)
                                 {
-                                    cutMac = NetWorkCardInfo[i][3];
+                                    interfaceIndex = NetWorkCardInfo[i][3];
                                 }
                                 else
                                 {
-                                    cutMac = null;
+                                    interfaceIndex = null;
                                 }
                             }
                         }
@@ -379,7 +378,7 @@ namespace GameFirst_IV_4
                 }
                 catch
                 {
-                    cutMac = null;
+                    interfaceIndex = null;
                 }
                 finally
                 {
@@ -401,15 +400,15 @@ namespace GameFirst_IV_4
                                 {
                                     if (SettingRow.Children[j] is Grid)
                                     {
-                                        Grid nedcolor = (Grid)SettingRow.Children[j];
-                                        if (nedcolor.Name == "netcolor")
+                                        Grid netcolor = (Grid)SettingRow.Children[j];
+                                        if (netcolor.Name == "netcolor")
                                         {
                                             LanColorListFlag.WaitOne();
                                             for (int k = 0; k < LanColorList.Count; k++)
                                             {
                                                 if (LanColorList[k][0] == netCombox.SelectedItem.ToString())
                                                 {
-                                                    nedcolor.Background = new SolidColorBrush((System.Windows.Media.Color)System.Windows.Media.ColorConverter.ConvertFromString(LanColorList[k][1]));
+                                                    netcolor.Background = new SolidColorBrush((System.Windows.Media.Color)System.Windows.Media.ColorConverter.ConvertFromString(LanColorList[k][1]));
                                                     break;
                                                 }
                                             }
@@ -497,22 +496,22 @@ namespace GameFirst_IV_4
 
                                 for (int j = 0; j < teamingData2.Count; j++)
                                 {
-                                    if (teamingData2[j][0] == netname2)
+                                    if (teamingData2[j][0] == appname)
                                     {
                                         find = true;
-                                        teamingData2[j][1] = macaddr;
-                                        teamingData2[j][2] = cutMac;
+                                        teamingData2[j][1] = gateway;
+                                        teamingData2[j][2] = interfaceIndex;
                                         break;
                                     }
                                 }
                                 if (find == false)
                                 {
-                                    teamingData2.Add(new string[] { netname2, macaddr, cutMac });
+                                    teamingData2.Add(new string[] { appname, gateway, interfaceIndex });
                                 }
                             }
                             else
                             {
-                                teamingData2.Add(new string[] { netname2, macaddr, cutMac });
+                                teamingData2.Add(new string[] { appname, gateway, interfaceIndex });
                             }
                         }
                         finally
@@ -574,14 +573,14 @@ namespace GameFirst_IV_4
 
                     try
                     {
-                        System.IO.StreamWriter wteamingqosList = new System.IO.StreamWriter(user_app_data_dir + "\\database\\Userqos_list.log", false);
-                        if (wteamingqosList != null)
+                        System.IO.StreamWriter wUserqosList = new System.IO.StreamWriter(user_app_data_dir + "\\database\\Userqos_list.log", false);
+                        if (wUserqosList != null)
                         {
                             for (int i = 0; i < usermode_List.Count; i++)
                             {
-                                wteamingqosList.WriteLine(usermode_List[i]);
+                                wUserqosList.WriteLine(usermode_List[i]);
                             }
-                            wteamingqosList.Close();
+                            wUserqosList.Close();
                         }
                         else
                         {

@@ -28,14 +28,14 @@ namespace GameFirst_IV_4
                     gateway_branch.VerticalAlignment = System.Windows.VerticalAlignment.Top;
                     #endregion
 
-                    #region network_fung
-                    Grid network_fung = new Grid();
-                    network_fung.Background = new SolidColorBrush((Color)ColorConverter.ConvertFromString(colors[Math.Min(i, colors.Length - 1)]));
-                    network_fung.Width = 13;
-                    network_fung.Height = 13;
-                    network_fung.HorizontalAlignment = System.Windows.HorizontalAlignment.Left;
-                    network_fung.VerticalAlignment = System.Windows.VerticalAlignment.Top;
-                    network_fung.Margin = new System.Windows.Thickness(73, 35, 0, 0);
+                    #region network_color
+                    Grid network_color = new Grid();
+                    network_color.Background = new SolidColorBrush((Color)ColorConverter.ConvertFromString(colors[Math.Min(i, colors.Length - 1)]));
+                    network_color.Width = 13;
+                    network_color.Height = 13;
+                    network_color.HorizontalAlignment = System.Windows.HorizontalAlignment.Left;
+                    network_color.VerticalAlignment = System.Windows.VerticalAlignment.Top;
+                    network_color.Margin = new System.Windows.Thickness(73, 35, 0, 0);
                     #endregion
 
                     #region gateway_title
@@ -145,7 +145,7 @@ namespace GameFirst_IV_4
                     #endregion
 
                     #region branch_add
-                    gateway_branch.Children.Add(network_fung);
+                    gateway_branch.Children.Add(network_color);
                     gateway_branch.Children.Add(gateway_text);
                     gateway_branch.Children.Add(wireless_icon);
                     gateway_branch.Children.Add(gateway_name);

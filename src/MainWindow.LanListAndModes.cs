@@ -534,9 +534,9 @@ namespace GameFirst_IV_4
             int custom_enable_code = -1;
             try
             {
-                string deleteFolder = Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
+                string exeFolder = Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
 
-                StreamReader readFile = new StreamReader(deleteFolder + "\\database\\\\languageINI.ini");
+                StreamReader readFile = new StreamReader(exeFolder + "\\database\\\\languageINI.ini");
                 string[] readData = (readFile.ReadToEnd()).Split('\n');
                 readFile.Close();
                 string[] enable_code = Regex.Replace(readData[1], @"\r", string.Empty).Split('=');

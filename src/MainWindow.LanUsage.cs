@@ -92,7 +92,6 @@ namespace GameFirst_IV_4 {
       }
 
 
-      double totallenreceivegapper1sec = 0.00;
       double totallenreceivegapper1secsum = 0.00;
 
       totalLenReceiveFlag.WaitOne();
@@ -254,7 +253,7 @@ namespace GameFirst_IV_4 {
       } else {
         flag = true;
       }
-      double totallenreceivegapper1secsum2 = 0.00;
+      double totallensendgapper1secsum = 0.00;
       if (elapsedtime <= 950 && !flag) {
         s.Reset();
         s.Start();
@@ -280,7 +279,7 @@ namespace GameFirst_IV_4 {
           if (currnetworkcardlist2.Count > 0) {
             for (int i = 0; i < currnetworkcardlist2.Count; i++) {
               double num1 = Convert.ToDouble(currnetworkcardlist2[i][1]);
-              totallenreceivegapper1secsum2 += num1;
+              totallensendgapper1secsum += num1;
             }
           }
         } catch (Exception) {
@@ -428,7 +427,7 @@ namespace GameFirst_IV_4 {
         try {
           StreamWriter writerfile = new StreamWriter(user_app_data_dir + "\\database\\tmp\\totalup.log", true);
           if (writerfile != null) {
-            writerfile.WriteLine("total;" + totallenreceivegapper1secsum2.ToString());
+            writerfile.WriteLine("total;" + totallensendgapper1secsum.ToString());
             writerfile.Close();
           } else {
             MessageBox.Show("Failed to write totalup.log [2]");
@@ -503,14 +502,13 @@ namespace GameFirst_IV_4 {
                     List<double> timepoint = new List<double>();
                     if (tempfilelastlog.Length > 1) {
                       for (int j = tempfilelastlog.Length; j > 0; j--) {
-                        double srchitsu_old = 0;
+                        double sample = 0;
 
                         if (tempfilelastlog[j - 1] != null && tempfilelastlog[j - 1].Split(';').Count() > 1) {
 
-                          srchitsu_old = Convert.ToDouble(tempfilelastlog[j - 1].Split(';')[1]);
+                          sample = Convert.ToDouble(tempfilelastlog[j - 1].Split(';')[1]);
                         }
-                        double sec_disk_old = srchitsu_old;
-                        int temp1 = Convert.ToInt32(Math.Round(sec_disk_old, 0));
+                        int temp1 = Convert.ToInt32(Math.Round(sample, 0));
                         landatalist.Add(temp1);
                         timepoint.Add(j - 1);
 
@@ -639,15 +637,14 @@ namespace GameFirst_IV_4 {
                   List<double> landatalist = new List<double>();
                   List<double> timepoint = new List<double>();
                   for (int j = tempfilelastlog.Length; j > 0; j--) {
-                    double srchitsu_old = 0;
+                    double sample = 0;
 
                     if (tempfilelastlog[j - 1] != null && tempfilelastlog[j - 1].Split(';').Count() > 1) {
 
-                      srchitsu_old = Convert.ToDouble(tempfilelastlog[j - 1].Split(';')[1]);
+                      sample = Convert.ToDouble(tempfilelastlog[j - 1].Split(';')[1]);
                     }
 
-                    double sec_disk_old = srchitsu_old;
-                    int temp1 = Convert.ToInt32(Math.Round(sec_disk_old, 0));
+                    int temp1 = Convert.ToInt32(Math.Round(sample, 0));
                     landatalist.Add(temp1);
                     timepoint.Add(j - 1);
 

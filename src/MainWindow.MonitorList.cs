@@ -376,14 +376,14 @@ namespace GameFirst_IV_4
                     Grid tmp = (Grid)app_Monitor_list.Children[i];
                     // 取得應用程式ID
                     string[] tag = (string[])tmp.Tag;
-                    string processID = tag[0];
-                    if (processID == ((Image)sender).Tag.ToString())
+                    string appname = tag[0];
+                    if (appname == ((Image)sender).Tag.ToString())
                     {
                         for (int j = 0; j < tmp.Children.Count; j++)
                         {
                             if (tmp.Children[j] is Grid)
                             {
-                                if (((Grid)tmp.Children[j]).Tag.ToString() == processID)
+                                if (((Grid)tmp.Children[j]).Tag.ToString() == appname)
                                 {
                                     ((Grid)tmp.Children[j]).Visibility = Visibility.Visible;
                                     Grid colorSelectPanel = (Grid)tmp.Children[j];

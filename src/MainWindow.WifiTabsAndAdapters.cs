@@ -428,7 +428,7 @@ namespace GameFirst_IV_4
                     gateway_info.Source = new BitmapImage(new Uri(dir + "/images/tabs/level2/tab2_n.png", UriKind.RelativeOrAbsolute));
                     gateway_info_label.Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#96120b"));
                     information_tabcontrol.SelectedItem = info_tab;
-                    getNetworkDate();
+                    getNetworkData();
                     break;
                 case "gateway":
                     network_info.Source = new BitmapImage(new Uri(dir + "/images/tabs/level2/tab2_n.png", UriKind.RelativeOrAbsolute));
@@ -510,7 +510,7 @@ namespace GameFirst_IV_4
             }
         }
 
-        private void getNetworkDate()
+        private void getNetworkData()
         {
             information_panel.Children.Clear();
             List<string[]> arraynetwork = new List<string[]> { };

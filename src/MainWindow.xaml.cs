@@ -561,10 +561,10 @@ namespace GameFirst_IV_4
             System.Windows.Forms.WebBrowser WebUpdata = new System.Windows.Forms.WebBrowser();
             //read nffilter log file
             WebUpdata.Navigate(System.Configuration.ConfigurationManager.AppSettings["DatabaseServer"] + "/update/getupdatevalue.php");
-            WebUpdata.DocumentCompleted += new System.Windows.Forms.WebBrowserDocumentCompletedEventHandler(CheckUpdate_Navigated);
+            WebUpdata.DocumentCompleted += new System.Windows.Forms.WebBrowserDocumentCompletedEventHandler(DbdateUpdate_Navigated);
         }
 
-        private void CheckUpdate_Navigated(object sender, System.Windows.Forms.WebBrowserDocumentCompletedEventArgs e)
+        private void DbdateUpdate_Navigated(object sender, System.Windows.Forms.WebBrowserDocumentCompletedEventArgs e)
         {
             String[] read = null;
             String dir = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
