@@ -41,10 +41,8 @@ namespace GameFirst_IV_4 {
 						for( int i = 0; i < receiveDataList.Count; i++ ) {
 							try {
 								double receiveValue = Convert.ToDouble( receiveDataList[i][1] );
-								double kb = ( receiveValue / 1024 ) * 8;
 
 								string pname = receiveDataList[i][0].Split( '.' )[0];
-								string exePath = Path.GetDirectoryName( System.Reflection.Assembly.GetExecutingAssembly().Location );
 
 								if( File.Exists( user_app_data_dir + @"\database\tmp\" + pname + ".log" ) ) {
 									StreamReader sr = null;
@@ -144,9 +142,6 @@ namespace GameFirst_IV_4 {
 								double receive = 0;
 								if( pnameLog[j - 1] != null && ( pnameLog[j - 1].Split( ';' ).Count() > 1 ) ) { receive = ( Convert.ToDouble( pnameLog[j - 1].Split( ';' )[1] ) / 1024 ) * 8; }
 
-								DateTime dt = System.DateTime.Now;
-								dt = dt.AddSeconds( ( j * -1 ) );
-								double appTime = dt.Second;
 								double st_receive = Convert.ToInt32( Math.Round( receive, 0 ) );
 
 								pnameReceive.Add( st_receive );
@@ -175,7 +170,6 @@ namespace GameFirst_IV_4 {
 						for( int i = 0; i < sendDataList.Count; i++ ) {
 							try {
 								double sendValue = Convert.ToDouble( sendDataList[i][1] );
-								double kb = ( sendValue / 1024 ) * 8;
 
 								string pname = sendDataList[i][0].Split( '.' )[0];
 								if( File.Exists( user_app_data_dir + @"\database\tmp\" + pname + "u.log" ) ) {
@@ -270,9 +264,6 @@ namespace GameFirst_IV_4 {
 								double send = 0;
 								if( pnameLog[j - 1] != null && ( pnameLog[j - 1].Split( ';' ).Count() > 1 ) ) { send = ( Convert.ToDouble( pnameLog[j - 1].Split( ';' )[1] ) / 1024 ) * 8; }
 
-								DateTime dt = System.DateTime.Now;
-								dt = dt.AddSeconds( ( j * -1 ) );
-								double appTime = (double)dt.Second;
 								double st_send = Convert.ToInt32( Math.Round( send, 0 ) );
 
 								pnameSend.Add( st_send );

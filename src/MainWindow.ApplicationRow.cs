@@ -514,7 +514,6 @@ namespace GameFirst_IV_4
 
                 try
                 {
-                    string appPath = System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
                     string rPath = getGF4path.AppDataFolderPath();
                     var logFile = new StreamReader(rPath + "\\database\\teaming_list.log");
                     string[] GetStreamAll_teaming = logFile.ReadToEnd().Split('\n');
@@ -589,25 +588,25 @@ namespace GameFirst_IV_4
 
                 if (!up)
                 {
-                    if (j <= Convert.ToInt32(maxValue))
+                    if (j <= maxValue)
                     {
                         ((TextBox)obj).Text = j.ToString();
                     }
                     else
                     {
-                        j = Convert.ToInt32(maxValue);
+                        j = maxValue;
                         ((TextBox)obj).Text = j.ToString();
                     }
                 }
                 else
                 {
-                    if (j <= Convert.ToInt32(maxUValue))
+                    if (j <= maxUValue)
                     {
                         ((TextBox)obj).Text = j.ToString();
                     }
                     else
                     {
-                        j = Convert.ToInt32(maxUValue);
+                        j = maxUValue;
                         ((TextBox)obj).Text = j.ToString();
                     }
                 }

@@ -111,7 +111,6 @@ namespace GameFirst_IV_4
                 catch (Exception err) { System.Windows.MessageBox.Show("[8376]" + this.GetType().ToString() + Environment.NewLine + err.Message); }
 
 
-                //step 1
                 if (speedcontrollist.Count > 0)
                 {
                     bool exist = false;

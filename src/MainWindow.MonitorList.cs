@@ -644,10 +644,6 @@ namespace GameFirst_IV_4
                         ((Grid)app_Monitor_list.Children[i]).Background = tmpsender_bg;
                         string[] tag = (string[])((Grid)app_Monitor_list.Children[i]).Tag;
                         tag[1] = "0";
-                        object[] temp = new object[3];
-                        temp[0] = tag[0];
-                        temp[1] = tag[1];
-                        temp[2] = tag[2];
                         ((Grid)app_Monitor_list.Children[i]).Tag = tag;
                     }
                 }
@@ -768,10 +764,6 @@ namespace GameFirst_IV_4
                             ((Grid)lan_Monitor_list.Children[i]).Background = tmpsender_bg;
                             string[] tag = (string[])((Grid)lan_Monitor_list.Children[i]).Tag;
                             tag[1] = "0";
-                            object[] temp = new object[3];
-                            temp[0] = tag[0];
-                            temp[1] = tag[1];
-                            temp[2] = tag[2];
                             ((Grid)lan_Monitor_list.Children[i]).Tag = tag;
                         }
                     }

@@ -197,7 +197,6 @@ namespace GameFirst_IV_4
             String onoffinit = "off";
             try
             {
-                String dir = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
                 String user_app_data_dir = getGF4path.AppDataFolderPath();
                 StreamReader onoffsr = new StreamReader(user_app_data_dir + @"\database\onoff.log");
 
@@ -212,7 +211,6 @@ namespace GameFirst_IV_4
                 //autorun
             try
             {
-                String dir = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
                 String user_app_data_dir = getGF4path.AppDataFolderPath();
                 StreamReader autostartsr = new StreamReader(user_app_data_dir + @"\autostart.log");
 
@@ -357,7 +355,7 @@ namespace GameFirst_IV_4
                             #region  Change the background and logo
                             try
                             {
-                                this.Background = (Brush)setbkgobj.SetBackground(AllbasebordType[i][0]);
+                                this.Background = setbkgobj.SetBackground(AllbasebordType[i][0]);
                                 Windows_title.Source = setbkgobj.SetBackground(AllbasebordType[i][0]).ImageSource;
                             }
                             catch { }
@@ -376,7 +374,7 @@ namespace GameFirst_IV_4
                     {
                         try
                         {
-                            this.Background = (Brush)setbkgobj.SetBackground("rog");
+                            this.Background = setbkgobj.SetBackground("rog");
                             Windows_title.Source = setbkgobj.SetBackground("rog").ImageSource;
                         }
                         catch (Exception)
@@ -532,7 +530,6 @@ namespace GameFirst_IV_4
 
 
             String[] read;
-            String dir = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
             String user_app_data_dir = getGF4path.AppDataFolderPath();
             try
             {
@@ -567,7 +564,6 @@ namespace GameFirst_IV_4
         private void DbdateUpdate_Navigated(object sender, System.Windows.Forms.WebBrowserDocumentCompletedEventArgs e)
         {
             String[] read = null;
-            String dir = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
             String user_app_data_dir = getGF4path.AppDataFolderPath();
             if (File.Exists(user_app_data_dir + @"\database\update.log"))
             {

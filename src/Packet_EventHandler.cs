@@ -1306,7 +1306,6 @@ namespace GameFirst_IV_4
 							whitelist.Clear();
 							try
 							{
-								string dir = System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
 
 								//Read the contents of the file into a stream  
 								var reader = new StreamReader(dir + "\\database\\white_list.log");
