@@ -654,7 +654,15 @@ namespace GameFirst_IV_4
         {
             //one row of one or two adapter cards: icon, name, then description, speed, MAC, IPv4, mask, gateway, IPv6 (datainfo[3..9])
             string[] captions = { "info_description", "info_speed", "info_mac", "info_ipv4", "info_mask", "info_gateway", "info_ipv6" };
-            string[][] cards = two ? new string[][] { first, second } : new string[][] { first };
+            string[][] cards;
+            if (two)
+            {
+                cards = new string[][] { first, second };
+            }
+            else
+            {
+                cards = new string[][] { first };
+            }
             Grid row = new Grid();
             row.Height = 230;
             row.HorizontalAlignment = HorizontalAlignment.Left;
