@@ -675,8 +675,8 @@ namespace GameFirst_IV_4
                                 string[] tmpSplit = Regex.Replace(tmpSpeedArrayData[j], @"\r", string.Empty).Split(';');
                                 if (tmpSplit.Length > 1)
                                 {
-                                    int wordspeed = (int)Convert.ToDouble(tmpSplit[0]);
-                                    tmpSplit[0] = wordspeed.ToString();
+                                    int processId = (int)Convert.ToDouble(tmpSplit[0]);
+                                    tmpSplit[0] = processId.ToString();
                                     speedcontroldown.Add(tmpSplit);
                                 }
                             }
@@ -719,8 +719,8 @@ namespace GameFirst_IV_4
                                 string[] tmpSplit = Regex.Replace(tmpSpeedArrayData[j], @"\r", string.Empty).Split(';');
                                 if (tmpSplit.Length > 1)
                                 {
-                                    int wordspeed = (int)Convert.ToDouble(tmpSplit[0]);
-                                    tmpSplit[0] = wordspeed.ToString();
+                                    int processId = (int)Convert.ToDouble(tmpSplit[0]);
+                                    tmpSplit[0] = processId.ToString();
                                     speedcontrolup.Add(tmpSplit);
                                 }
                             }

@@ -78,10 +78,8 @@ namespace GameFirst_IV_4
                 string[] plist = wifioutput[i].Split(':');
                 if (plist.Length > 1)
                 {
-                    string withspace = Regex.Replace(plist[0], " ", string.Empty);
-                    string nonumber = Regex.Replace(withspace, "[0-9]", string.Empty);
-                    string nonumber2 = Regex.Replace(withspace, "[0-9]", string.Empty);
-                    string nonumber3 = Regex.Replace(withspace, "[0-9]", string.Empty);
+                    string nospace = Regex.Replace(plist[0], " ", string.Empty);
+                    string nonumber = Regex.Replace(nospace, "[0-9]", string.Empty);
 
                     if (nonumber == "SSID" || nonumber == "SSIDÂ\u00A0" || nonumber == "SSID?")
                     {
@@ -90,7 +88,7 @@ namespace GameFirst_IV_4
                         ssid_name = ssid;
                     }
 
-                    if (withspace == "訊號" || withspace == "Signal" || withspace == "信号" || withspace == "Se¤al" || withspace == "Signalÿ" || withspace == "シグナル" || withspace == "Señal" || withspace == "Se簽al" ||withspace== "SignalÂ\u00A0" || withspace == "Signal?")
+                    if (nospace == "訊號" || nospace == "Signal" || nospace == "信号" || nospace == "Se¤al" || nospace == "Signalÿ" || nospace == "シグナル" || nospace == "Señal" || nospace == "Se簽al" ||nospace== "SignalÂ\u00A0" || nospace == "Signal?")
                     {
                         string signal = Regex.Replace(plist[1], " ", string.Empty);
                         signal = Regex.Replace(signal, @"\r", string.Empty);
@@ -99,7 +97,7 @@ namespace GameFirst_IV_4
                         isssid = true;
                     }
 
-                    if (withspace == "無線電波類型" || withspace == "Radiotype" || withspace == "タイプ" || withspace == "Typederadio" || withspace == "无线电类型" || withspace == "シグナル" || withspace == "Tipoderadio" || withspace == "Funktyp")
+                    if (nospace == "無線電波類型" || nospace == "Radiotype" || nospace == "タイプ" || nospace == "Typederadio" || nospace == "无线电类型" || nospace == "シグナル" || nospace == "Tipoderadio" || nospace == "Funktyp")
                     {
                         string radioType = Regex.Replace(plist[1], " ", string.Empty);
                         radioType = Regex.Replace(radioType, @"\r", string.Empty);
@@ -109,7 +107,7 @@ namespace GameFirst_IV_4
                         }
                     }
 
-                    if (nonumber2 == "通道" || nonumber2 == "Channel" || nonumber2 == "Kanal" || nonumber2 == "频道" || nonumber2 == "Canal" || nonumber2 == "Canalÿ" || nonumber2 == "チャネル" || nonumber2 == "CanalÂ\u00A0" || nonumber2 == "Canal?")
+                    if (nonumber == "通道" || nonumber == "Channel" || nonumber == "Kanal" || nonumber == "频道" || nonumber == "Canal" || nonumber == "Canalÿ" || nonumber == "チャネル" || nonumber == "CanalÂ\u00A0" || nonumber == "Canal?")
                     {
                         string channelName = Regex.Replace(plist[1], " ", string.Empty);
                         channelName = Regex.Replace(channelName, @"\r", string.Empty);
