@@ -124,7 +124,7 @@ namespace GameFirst_IV_4
 		{
 			public IntPtr Next;
 			public Int32 ComboIndex;
-			[MarshalAs(UnmanagedType.ByValTStr, SizeConst = 260)]
+			[MarshalAs(UnmanagedType.ByValTStr, SizeConst = MAX_ADAPTER_NAME_LENGTH + 4)]
 			public string AdapterName;
 			[MarshalAs(UnmanagedType.ByValTStr, SizeConst = MAX_ADAPTER_DESCRIPTION_LENGTH + 4)]
 			public string AdapterDescription;
