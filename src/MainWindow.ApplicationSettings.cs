@@ -345,7 +345,6 @@ namespace GameFirst_IV_4
             bool action = !uiControl;
             if (action)
             {
-                string[] colors = new string[] { "#FF00FF00", "#FFFF0101", "#FFA400FF", "#FF00EAFF", "#FFFFFF00" };
                 string gateway = null;
                 string interfaceIndex = null;
                 string netname = null;

@@ -33,7 +33,6 @@ namespace GameFirst_IV_4
         private void getwifiData()
         {
             wifi_chart.Data.Children.Clear();
-            List<string[]> wifidatas = new List<string[]> { };
             string[] wifioutput = null;
             Process process = new Process();
             process.StartInfo.FileName = dir + "\\database\\test.bat";
